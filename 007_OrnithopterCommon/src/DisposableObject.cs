@@ -1,0 +1,21 @@
+namespace Ornithopter.Common {
+    public class DisposableObject {
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                // Only an explicit Dispose call suppresses the finalizer; finalization passes
+                // false.
+                System.GC.SuppressFinalize(this);
+            }
+        }
+        ~DisposableObject()
+        {
+            Dispose(false);
+        }
+    }
+}
