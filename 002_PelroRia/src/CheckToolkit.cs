@@ -7,8 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using PelroRia.CheckClass;
-using BravatoHelper.Core.Interface;
-using BravatoHelper.Core.Model;
+using WperHelper.Core.Interface;
+using WperHelper.Core.Model;
 
 namespace PelroRia
 {

@@ -1,0 +1,12 @@
+// Stand-in for the obfuscator's string table that PelroRia reads its texts through. The table's
+// data is not in the sources and is not decoded: each text is "#" and the number asked for.
+namespace Runtime2
+{
+    internal static class StringTable
+    {
+        internal static string Wkl3E64K3(int index)
+        {
+            return "#" + index;
+        }
+    }
+}
