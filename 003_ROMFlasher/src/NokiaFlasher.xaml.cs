@@ -135,7 +135,7 @@ namespace ROMFlasher
         private void UpdateClicked(object i, RoutedEventArgs o)
         {
             if (ModernDialog.ShowMessage("需要将object 插上 USB线，且显示 紫色框框 时 才开始刷机，点击OK开始刷，点击cancel取消", "提示", MessageBoxButton.OKCancel) !=
-                MessageBoxResult.OK)//弹窗
+                true)//弹窗
             {
                 return;
             }
