@@ -22,7 +22,7 @@ namespace SDKDownloader {
             // application.
             AppearanceManager.Current.ThemeSource = new Uri("/FirstFloor.ModernUI;component/Assets/ModernUI.Light.xaml", UriKind.Relative);
             AppearanceManager.Current.AccentColor = System.Windows.Media.Color.FromRgb(27, 161, 226);
-            AppearanceManager.Current.FontSize = FontSize.Large;
+            AppearanceManager.Current.FontSize = FirstFloor.ModernUI.Presentation.FontSize.Large;
             // An empty or missing argument leaves DownloadPage.pamars unchanged; it is copied
             // before InitializeComponent builds the window.
             if (!string.IsNullOrEmpty(App.pamars))

@@ -32,7 +32,7 @@ namespace SDKDownloader.Pages
         static DownloadSDK7()
         {
             FildDownloadedFolder = Environment.GetEnvironmentVariable("TMP").ToString() + "\\" + "SDKDownloadTmp";
-            FildDownloadedPath = FildDownloadedFolder + "\\" + InstallerExeName;
+            FildDownloadedPath = FildDownloadedFolder + "\\" + Path.GetFileName(DownloadUrl);
         }
 
         public DownloadSDK7()
