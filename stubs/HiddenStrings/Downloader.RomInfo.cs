@@ -1,0 +1,9 @@
+// Stand-in for the obfuscator's per-object hook that RomInfo's constructor calls. It is declared
+// only, so the call to it is left out.
+namespace Downloader
+{
+    public partial class RomInfo
+    {
+        static partial void ur8DqsWI7dDLORMVc5l(object target);
+    }
+}
