@@ -137,8 +137,8 @@ namespace Downloader
             // ArgumentOutOfRangeException.
             List<string> source = urls.Split(new string[1]
             {"|"}, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
-            // With no DownloadPath set in the plugin configuration, the path is the empty string.
-            DownloadTask task = new DownloadTask(source, (DownloadProgress)null, ((IConfigurationManager)ConfigurationManager).GetPluginConfiguration<string>("Downloader", "TaskList", "DownloadPath", ""), false, romID);
+            // With no download folder chosen on the settings page, the path is the empty string.
+            DownloadTask task = new DownloadTask(source, (System.Net.WebProxy)null, ((IConfigurationManager)ConfigurationManager).GetPluginConfiguration<string>("DownloadConfig", "DownloadFolder", "DownPath", ""), false, romID);
             task.RomID = romID;
             // The first URL doubles as the display file name until the task changes it.
             task.FileName = source[0];
@@ -163,7 +163,7 @@ namespace Downloader
             {"@#~#@"}, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
             // Private tasks carry no callback fields and an empty RomID, so the info button stays
             // hidden for them.
-            DownloadTask task = new DownloadTask(source, (DownloadProgress)null, downloadPath, false, "");
+            DownloadTask task = new DownloadTask(source, (System.Net.WebProxy)null, downloadPath, false, "");
             task.FileName = source[0];
             task.Logger = Logger;
             task.HashChecker = ((ICore)CoreServices).HashCheck;

@@ -246,7 +246,7 @@ namespace Downloader
 
 		private void btnOpenDownloadDir_Click(object sender, System.Windows.RoutedEventArgs e)
 		{
-			System.Diagnostics.Process.Start("explorer", ConfigurationManager.GetPluginConfiguration("Downloader", "FinishedTasks", "DownloadDir", ""));
+			System.Diagnostics.Process.Start("explorer", ConfigurationManager.GetPluginConfiguration("DownloadConfig", "DownloadFolder", "DownPath", ""));
 		}
 
 		#endregion

@@ -8,7 +8,6 @@ namespace Downloader
     using log4net;
     using WperHelper.Core.Interface;
     using WperHelper.Core.Model;
-    using WperHelper.Core.Service;
 
     /// <summary>
     /// RomDownloadConfig.xaml 的交互逻辑

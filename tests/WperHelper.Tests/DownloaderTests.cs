@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Threading;
+using Downloader;
+using Downloader.DownLoadHelper;
+using Xunit;
+
+namespace WperHelper.Tests
+{
+    public class DownloaderTests
+    {
+        private static byte[] MakeFile()
+        {
+            byte[] data = new byte[1024 * 1024 + 17];
+            new Random(7).NextBytes(data);
+            return data;
+        }
+
+        [Fact]
+        public void DownloadsTheWholeFileOverSeveralRangesOnce()
+        {
+            byte[] data = MakeFile();
+            string path = Path.GetTempFileName();
+            using (TestHttpServer server = new TestHttpServer(data, true, 0))
+            {
+                int completed = 0;
+                MultiThreadedWebDownloader downloader = new MultiThreadedWebDownloader(server.Url) { DownloadPath = path };
+                string name;
+                downloader.CheckUrl(out name);
+                downloader.DownloadCompleted += (s, e) => Interlocked.Increment(ref completed);
+                downloader.BeginDownload();
+
+                Assert.True(SpinWait.SpinUntil(() => downloader.Status == DownloadStatus.Completed, 20000));
+                Thread.Sleep(200);
+                Assert.Equal("rom v2.zip", name);
+                Assert.Equal(data, File.ReadAllBytes(path));
+                Assert.Equal(1, completed);
+                Assert.True(downloader.DownloadThreadsCount > 1);
+                Assert.Equal(downloader.DownloadThreadsCount, server.RangeGets);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void DownloadsWithOneStreamWhenRangesAreRefused()
+        {
+            byte[] data = MakeFile();
+            string path = Path.GetTempFileName();
+            using (TestHttpServer server = new TestHttpServer(data, false, 0))
+            {
+                MultiThreadedWebDownloader downloader = new MultiThreadedWebDownloader(server.Url) { DownloadPath = path };
+                downloader.BeginDownload();
+
+                Assert.True(SpinWait.SpinUntil(() => downloader.Status == DownloadStatus.Completed, 20000));
+                Assert.Equal(data, File.ReadAllBytes(path));
+                Assert.Equal(1, downloader.DownloadThreadsCount);
+                Assert.Equal(1, server.Gets);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void PauseThenResumeEndsWithTheSameBytes()
+        {
+            byte[] data = MakeFile();
+            string path = Path.GetTempFileName();
+            using (TestHttpServer server = new TestHttpServer(data, true, 20))
+            {
+                MultiThreadedWebDownloader downloader = new MultiThreadedWebDownloader(server.Url) { DownloadPath = path };
+                ManualResetEvent progressed = new ManualResetEvent(false);
+                downloader.DownloadProgressChanged += (s, e) => progressed.Set();
+                downloader.BeginDownload();
+                Assert.True(progressed.WaitOne(20000));
+
+                downloader.Pause();
+                Assert.True(SpinWait.SpinUntil(() => downloader.Status == DownloadStatus.Paused, 20000));
+                int gets = server.Gets;
+                downloader.BeginResume();
+
+                Assert.True(SpinWait.SpinUntil(() => downloader.Status == DownloadStatus.Completed, 20000));
+                Assert.Equal(data, File.ReadAllBytes(path));
+                Assert.True(server.Gets > gets);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void FinishedTaskInfoLineReadsBackTheSixFields()
+        {
+            FinishedTask task = new FinishedTask("运行", "NokiaFlasher", "FlashReady", "a|b", "file:ftp#890<x#890#02>rom\r\n", "12");
+            FinishedTask read = new FinishedTask(task.GetInfoString());
+            Assert.DoesNotContain("\n", task.GetInfoString());
+            Assert.Equal(new[] { "运行", "NokiaFlasher", "FlashReady", "a|b", "file:ftp#890<x#890#02>rom\r\n", "12" },
+                new[] { read.CallbackTitle, read.CallbackServiceName, read.CallbackFunctionName, read.CallbackArgs, read.FileNames, read.RomID });
+
+            FinishedTask empty = new FinishedTask(new FinishedTask("", "", "", "", "", "").GetInfoString());
+            Assert.Equal(new[] { "", "", "", "", "", "" },
+                new[] { empty.CallbackTitle, empty.CallbackServiceName, empty.CallbackFunctionName, empty.CallbackArgs, empty.FileNames, empty.RomID });
+        }
+    }
+}
