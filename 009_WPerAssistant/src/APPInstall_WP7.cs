@@ -185,7 +185,7 @@ namespace WPerAssistant
                 // Each package is unpacked to a subfolder of the cache folder, named after the
                 // file without its extension. With the default "UnZip" folder under the app
                 // directory, Game.xap maps to ...\UnZip\Game.
-                string pluginConfiguration = this.ConfigurationManager.GetPluginConfiguration<string>("WPerAssistant", "CacheFile", "CacheFolder", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UnZip"));
+                string pluginConfiguration = this.ConfigurationManager.GetPluginConfiguration<string>("WPerAssistant", "Setting", "CachedDir", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UnZip"));
                 Directory.Delete(string.Format(@"{0}\{1}", pluginConfiguration, Path.GetFileNameWithoutExtension(this.SelectXAP.FileName)), true);
             }
             // Clears the detail pane so it no longer shows the removed package.
@@ -277,7 +277,7 @@ namespace WPerAssistant
         private void Clear_Click(object sender, RoutedEventArgs e)
         {
             // Same cache folder setting and default as in RemoveItem_Click.
-            string str = this.ConfigurationManager.GetPluginConfiguration<string>("WPerAssistant", "CacheFile", "CacheFolder", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UnZip"));
+            string str = this.ConfigurationManager.GetPluginConfiguration<string>("WPerAssistant", "Setting", "CachedDir", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UnZip"));
             if (this.dg_list.Items.Count > 0)
             {
                 foreach (object current in this.dg_list.Items)

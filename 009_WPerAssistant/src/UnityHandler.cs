@@ -35,10 +35,9 @@ namespace WPerAssistant
                 return sel.Substring(isoRootFolderLength);
             }
 
-            // Otherwise the cut starts at the prefix's position plus 14, the length of
-            // "IsolatedStore\". If the prefix is absent, IndexOf gives -1 and the cut starts at
-            // index 13.
-            return sel.Substring(sel.IndexOf(IsoRootFolder) + isolatedStoreFolderLength);
+            // Otherwise the cut starts after the prefix, so "%FOLDERID_APPID_ISOROOT%\Shared\Media"
+            // becomes "Shared\Media".
+            return sel.Substring(sel.IndexOf(IsoRootFolder) + isoRootFolderLength);
         }
 
         /// <summary>

@@ -13,7 +13,6 @@ using Ornithopter.WP7Lib.DeviceCore;
 using System.Windows.Resources;
 using System.ComponentModel;
 using System.Windows.Threading;
-using WperHelper.Core.Repositories;
 using WperHelper.Core.Interface;
 
 namespace WPerAssistant.ViewsModel

@@ -28,7 +28,7 @@ namespace WPerAssistant.ViewsModel
             XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
             // The manifest is read from the package's unpacked folder, named after the package
             // file without its extension, inside the cache folder.
-            using (XmlReader reader = XmlReader.Create(System.IO.Path.Combine(xap.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(xap.FileName), "WPAppManifest.xml"), settings))
+            using (XmlReader reader = XmlReader.Create(System.IO.Path.Combine(xap.CacheFolder, System.IO.Path.GetFileNameWithoutExtension(xap.FileName), XmlPath.Manifest), settings))
             {
                 xdoc = XDocument.Load(reader);
             }

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace WPerAssistant
+{
+    /// <summary>
+    /// The extension table UnityHandler.GetFileType builds on its first call.
+    /// </summary>
+    internal static class p
+    {
+        internal static Dictionary<string, int> aw;
+    }
+}
