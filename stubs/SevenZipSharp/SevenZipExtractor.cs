@@ -72,6 +72,7 @@ namespace SevenZip
             {
                 try
                 {
+                    Directory.CreateDirectory(directory);
                     archive = ArchiveFactory.Open(archiveFullName, new ReaderOptions { Password = password });
                     long total = Math.Max(archive.TotalUncompressSize, 1);
                     long done = 0;
