@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Ionic.Zip;
 using Ornithopter.WP7Lib.DeviceCore;
@@ -184,6 +185,26 @@ namespace WperHelper.Tests
         {
             Assert.Equal("IsolatedStore\\a.txt", UnityHandler.GetPath("%FOLDERID_APPID_ISOROOT%\\IsolatedStore\\a.txt"));
             Assert.Equal("Shared\\Media", UnityHandler.GetPath("%FOLDERID_APPID_ISOROOT%\\Shared\\Media"));
+        }
+
+        [Fact]
+        public void GetFileTypeNamesTheIconOfTheExtension()
+        {
+            // Found by reflection: its overload returns a BitmapImage, whose assembly Mono cannot
+            // load, so neither a compiled call nor a lookup by signature reaches this one.
+            MethodInfo getFileType = typeof(UnityHandler).GetMember("GetFileType").Cast<MethodInfo>().Single(method =>
+            {
+                try
+                {
+                    return method.GetParameters().Length == 1;
+                }
+                catch (FileNotFoundException)
+                {
+                    return false;
+                }
+            });
+            Assert.Equal("notes@2x.png", getFileType.Invoke(null, new object[] { "notes.txt" }));
+            Assert.Equal("photo.jpg", getFileType.Invoke(null, new object[] { "photo.jpg" }));
         }
 
         [Fact]
