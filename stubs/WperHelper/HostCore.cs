@@ -37,10 +37,14 @@ namespace WperHelper
         /// </summary>
         public SerializableDictionary<string, string> MakeServicesResult(bool isSuccess, string message, Dictionary<string, string> result)
         {
-            SerializableDictionary<string, string> answer = new SerializableDictionary<string, string>();
-            foreach (KeyValuePair<string, string> pair in result)
+            SerializableDictionary<string, string> answer = result as SerializableDictionary<string, string>;
+            if (answer == null)
             {
-                answer[pair.Key] = pair.Value;
+                answer = new SerializableDictionary<string, string>();
+                foreach (KeyValuePair<string, string> pair in result)
+                {
+                    answer[pair.Key] = pair.Value;
+                }
             }
             answer["IsSuccess"] = isSuccess.ToString();
             answer["Message"] = message;
