@@ -32,7 +32,6 @@ namespace FirstFloor.ModernUI.Windows.Navigation
 
     public class NavigatingCancelEventArgs : NavigationEventArgs
     {
-        public bool Cancel { get; set; }
     }
 
     public static class NavigationHelper

@@ -12,8 +12,6 @@ namespace SevenZip
 {
     public class ProgressEventArgs : EventArgs
     {
-        public byte PercentDone { get; set; }
-
         public byte PercentDelta { get; set; }
     }
 
@@ -95,7 +93,7 @@ namespace SevenZip
                         byte now = (byte)Math.Min(100, done * 100 / total);
                         byte delta = (byte)(now - percent);
                         percent = now;
-                        raise(() => Extracting?.Invoke(this, new ProgressEventArgs { PercentDone = now, PercentDelta = delta }));
+                        raise(() => Extracting?.Invoke(this, new ProgressEventArgs { PercentDelta = delta }));
                     }
                 }
                 finally

@@ -61,9 +61,9 @@ namespace Downloader.DownLoadHelper
         /// <summary>
         /// The file's length from the server, 0 while unknown.
         /// </summary>
-        public long TotalSize { get; private set; }
+        private long TotalSize { get; set; }
 
-        public bool IsRangeSupported { get; private set; }
+        private bool IsRangeSupported { get; set; }
 
         public DownloadStatus Status
         {
