@@ -28,7 +28,7 @@ namespace WperHelper.Tests
 
         private static byte[] Embedded(string name)
         {
-            using (Stream stream = typeof(FileHelper).Assembly.GetManifestResourceStream("WperSetup.Client." + name))
+            using (Stream stream = typeof(FileHelper).Assembly.GetManifestResourceStream(name))
             using (MemoryStream copy = new MemoryStream())
             {
                 stream.CopyTo(copy);
@@ -36,10 +36,33 @@ namespace WperHelper.Tests
             }
         }
 
-        [Fact]
-        public void ReleaseFilesWritesEachFileAndReportsItsProgress()
+        /// <summary>
+        /// Every "name|value" line of the embedded config.cfg, as the setup window reads it. A name
+        /// holds Windows separators; the build on this machine writes its own separator into the
+        /// resource name, and the file name takes it too.
+        /// </summary>
+        private static List<FileNameType> ConfigFiles()
         {
-            FileHelper helper = new FileHelper(new List<FileNameType> { File("Downloader.lang.txt"), File("WperHelper.Core.dll") }, folder) { NeedReport = true };
+            List<FileNameType> files = new List<FileNameType>();
+            using (StreamReader reader = new StreamReader(typeof(FileHelper).Assembly.GetManifestResourceStream("WperSetup.config.cfg")))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    if (line.StartsWith(";")) continue;
+                    string name = line.Split('|')[0].Replace('\\', Path.DirectorySeparatorChar);
+                    files.Add(new FileNameType(name, "WperSetup.Client." + name, ""));
+                }
+            }
+            return files;
+        }
+
+        [Fact]
+        public void ReleaseFilesWritesEveryConfigFileIntoANewFolderAndReportsItsProgress()
+        {
+            List<FileNameType> files = ConfigFiles();
+            string install = folder + "install" + Path.DirectorySeparatorChar;
+            FileHelper helper = new FileHelper(files, install) { NeedReport = true };
             List<string> main = new List<string>();
             List<int> released = new List<int>();
             int completed = 0;
@@ -49,11 +72,15 @@ namespace WperHelper.Tests
 
             helper.ReleaseFiles();
 
-            Assert.Equal(new[] { "1/2 Downloader.lang.txt", "2/2 WperHelper.Core.dll" }, main);
-            Assert.Equal(Embedded("Downloader.lang.txt"), System.IO.File.ReadAllBytes(folder + "Downloader.lang.txt"));
-            Assert.Equal(Embedded("WperHelper.Core.dll"), System.IO.File.ReadAllBytes(folder + "WperHelper.Core.dll"));
-            Assert.Contains(Embedded("Downloader.lang.txt").Length, released);
-            Assert.Equal(Embedded("WperHelper.Core.dll").Length, released.Last());
+            Assert.Contains(files, f => f.Name.EndsWith("Nokia.jpg") && f.Name.Contains(Path.DirectorySeparatorChar));
+            Assert.Equal(files.Select((f, i) => (i + 1) + "/" + files.Count + " " + f.Name), main);
+            foreach (FileNameType file in files)
+            {
+                byte[] bytes = Embedded(file.AssemblyFileName);
+                Assert.Equal(bytes, System.IO.File.ReadAllBytes(install + file.Name));
+                // The sub bar reaches each file's size; an empty file reports nothing.
+                Assert.True(bytes.Length == 0 || released.Contains(bytes.Length));
+            }
             Assert.Equal(1, completed);
         }
 

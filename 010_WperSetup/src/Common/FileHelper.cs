@@ -76,6 +76,8 @@ namespace WperSetup.Common
                     Thread.Sleep(120);
                 }
                 var filePath = string.Format("{0}{1}", Path, val.Name);
+                // A name such as "ROMFlasher\Icons\Nokia.jpg" goes into its own subfolder.
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
                 // FileMode.Create overwrites an existing file of the same name.
                 var fs = new FileStream(filePath, FileMode.Create);
                 var fileStream = new BufferedStream(fs, bufferSize);
