@@ -88,12 +88,19 @@ namespace ROMFlasher.NokiaLib
         }
 
         /// <summary>
-        /// Waits WaitTime for the phone on the port, then reboots it into flash mode.
+        /// Waits WaitTime for the phone on the port, then reboots it into flash mode; fails when
+        /// no package was loaded.
         /// </summary>
         public void ReBoot(string comPort, string data)
         {
             Run((sender, e) =>
             {
+                if (string.IsNullOrEmpty(FolderPath))
+                {
+                    RBootResult = 1;
+                    StrResult = "No package loaded";
+                    return;
+                }
                 OnStatus(string.Format("Waiting for the phone on {0}", comPort));
                 Thread.Sleep(WaitTime);
                 OnStatus(string.Format("Reboot {0}", data));
@@ -103,24 +110,33 @@ namespace ROMFlasher.NokiaLib
         }
 
         /// <summary>
-        /// Sends each saved file with its progress, then the time used.
+        /// Sends each saved file with its progress, then the time used; a file that cannot be read
+        /// fails the flash with its message.
         /// </summary>
         public void StartFlash()
         {
             Run((sender, e) =>
             {
-                DateTime start = DateTime.Now;
-                OnProgress("Start cmd: flash " + FileXml1);
-                foreach (string file in savedFileList)
+                try
                 {
-                    for (int percent = 0; percent <= 100; percent += 25)
+                    DateTime start = DateTime.Now;
+                    OnProgress("Start cmd: flash " + FileXml1);
+                    foreach (string file in savedFileList)
                     {
-                        OnProgress(string.Format("Sending '{0}' partition: [{1}] ({2}%)", Path.GetFileName(file), new FileInfo(file).Length, percent));
+                        for (int percent = 0; percent <= 100; percent += 25)
+                        {
+                            OnProgress(string.Format("Sending '{0}' partition: [{1}] ({2}%)", Path.GetFileName(file), new FileInfo(file).Length, percent));
+                        }
                     }
+                    OnProgress(string.Format(CultureInfo.InvariantCulture, "Finish cmd. Time Use [{0:0.0}s]", (DateTime.Now - start).TotalSeconds));
+                    FlashResult = 0;
+                    StrResult = string.Format("Flashed {0} files", savedFileList.Count);
                 }
-                OnProgress(string.Format(CultureInfo.InvariantCulture, "Finish cmd. Time Use [{0:0.0}s]", (DateTime.Now - start).TotalSeconds));
-                FlashResult = 0;
-                StrResult = string.Format("Flashed {0} files", savedFileList.Count);
+                catch (Exception exception)
+                {
+                    FlashResult = 1;
+                    StrResult = exception.Message;
+                }
             });
         }
 

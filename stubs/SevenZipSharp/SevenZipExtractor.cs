@@ -96,6 +96,10 @@ namespace SevenZip
                         raise(() => Extracting?.Invoke(this, new ProgressEventArgs { PercentDelta = delta }));
                     }
                 }
+                catch (Exception)
+                {
+                    // A wrong password or a missing archive ends the extraction here.
+                }
                 finally
                 {
                     raise(() => ExtractionFinished?.Invoke(this, EventArgs.Empty));

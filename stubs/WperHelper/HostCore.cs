@@ -52,7 +52,8 @@ namespace WperHelper
         }
 
         /// <summary>
-        /// Calls the public method arg.FunctionName of the plug-in whose name is service.
+        /// Calls the public method arg.FunctionName of the plug-in whose name is service; a service
+        /// that throws answers a failed result with its message.
         /// </summary>
         public SerializableDictionary<string, string> GetPluginResult(string service, ServiceArg arg)
         {
@@ -68,8 +69,16 @@ namespace WperHelper
                 Log.WarnFormat("{0} has no service {1} with {2} parameters", service, arg.FunctionName, arg.Parameters.Length);
                 return MakeServicesResult(false, "No service " + arg.FunctionName, new Dictionary<string, string>());
             }
-            return method.Invoke(plugin, arg.Parameters) as SerializableDictionary<string, string>
-                ?? MakeServicesResult(true, "", new Dictionary<string, string>());
+            try
+            {
+                return method.Invoke(plugin, arg.Parameters) as SerializableDictionary<string, string>
+                    ?? MakeServicesResult(true, "", new Dictionary<string, string>());
+            }
+            catch (TargetInvocationException e)
+            {
+                Log.Error(string.Format("{0}.{1} failed", service, arg.FunctionName), e.InnerException);
+                return MakeServicesResult(false, e.InnerException.Message, new Dictionary<string, string>());
+            }
         }
 
         public void SendNotification(IPlugin sender, string message)

@@ -22,6 +22,8 @@ namespace WperHelper
         [STAThread]
         public static void Main()
         {
+            // The plug-ins read and write their data relative to the working directory.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             PatternLayout layout = new PatternLayout("%date %-5level %logger - %message%newline");
             layout.ActivateOptions();
             FileAppender appender = new FileAppender { File = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WperHelper.log"), Layout = layout };
@@ -59,7 +61,7 @@ namespace WperHelper
                     core.Plugins[found.Info.Name] = plugin;
                     plugins.Add(plugin);
                     ModernFrame frame = new ModernFrame { Content = plugin };
-                    frame.ContentLoader = new HostContentLoader(core, frame.ContentLoader);
+                    frame.ContentLoader = new HostContentLoader(core, frame.ContentLoader, frame);
                     pages.Items.Add(new TabItem { Header = found.Info.DisplayName, Content = frame });
                 }
                 groups.Items.Add(new TabItem { Header = group.Key, Content = pages });
@@ -96,17 +98,20 @@ namespace WperHelper
     }
 
     /// <summary>
-    /// A Uri that names a loaded plug-in shows that plug-in; other Uris load as Modern UI loads them.
+    /// A Uri that names a loaded plug-in brings that plug-in's tab and its group's tab to the front
+    /// and leaves the frame as it is; other Uris load as Modern UI loads them.
     /// </summary>
     public class HostContentLoader : IContentLoader
     {
         private readonly HostCore core;
         private readonly IContentLoader next;
+        private readonly ModernFrame frame;
 
-        public HostContentLoader(HostCore core, IContentLoader next)
+        public HostContentLoader(HostCore core, IContentLoader next, ModernFrame frame)
         {
             this.core = core;
             this.next = next;
+            this.frame = frame;
         }
 
         public object LoadContent(Uri uri)
@@ -116,12 +121,15 @@ namespace WperHelper
             {
                 return next.LoadContent(uri);
             }
-            ContentControl owner = LogicalTreeHelper.GetParent((FrameworkElement)plugin) as ContentControl;
-            if (owner != null)
+            for (DependencyObject item = (DependencyObject)plugin; item != null; item = LogicalTreeHelper.GetParent(item))
             {
-                owner.Content = null;
+                TabItem tab = item as TabItem;
+                if (tab != null)
+                {
+                    tab.IsSelected = true;
+                }
             }
-            return plugin;
+            return frame.Content;
         }
     }
 }
