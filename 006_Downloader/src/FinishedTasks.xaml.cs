@@ -236,7 +236,7 @@ namespace Downloader
 
 							var serviceArg = new ServiceArg() { FunctionName = "ShowRomInfo", Parameters = new[] { task.RomID } };
 
-							coreServices.GetPluginResult("RomInfoService", serviceArg);
+							coreServices.GetPluginResult("RomDownload", serviceArg);
 						}));
 					var frame = (FirstFloor.ModernUI.Windows.Controls.ModernFrame)FirstFloor.ModernUI.Windows.Navigation.NavigationHelper.FindFrame(null, this);
 					frame.Source = new Uri("http://game.romhacking.net/resource.html?id=", UriKind.RelativeOrAbsolute);

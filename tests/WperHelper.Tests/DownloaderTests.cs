@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Downloader;
 using Downloader.DownLoadHelper;
@@ -60,7 +62,7 @@ namespace WperHelper.Tests
         }
 
         [Fact]
-        public void PauseThenResumeEndsWithTheSameBytes()
+        public void PauseThenResumeGoesOnWhereThePauseStopped()
         {
             byte[] data = MakeFile();
             string path = Path.GetTempFileName();
@@ -80,6 +82,39 @@ namespace WperHelper.Tests
                 Assert.True(SpinWait.SpinUntil(() => downloader.Status == DownloadStatus.Completed, 20000));
                 Assert.Equal(data, File.ReadAllBytes(path));
                 Assert.True(server.Gets > gets);
+                // Only what the pause left was fetched again.
+                Assert.InRange(server.Sent.Where(p => p.Key > gets).Sum(p => p.Value), 1, data.Length - 1);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void DownloadOfUnknownLengthStaysPausedThenCompletesWithTheServersBytes()
+        {
+            byte[] data = MakeFile();
+            string path = Path.GetTempFileName();
+            using (TestHttpServer server = new TestHttpServer(data, false, 20) { SendLength = false })
+            {
+                MultiThreadedWebDownloader downloader = new MultiThreadedWebDownloader(server.Url) { DownloadPath = path };
+                List<long> totals = new List<long>();
+                int completed = 0;
+                downloader.DownloadProgressChanged += (s, e) => totals.Add(e.TotalSize);
+                downloader.DownloadCompleted += (s, e) => Interlocked.Increment(ref completed);
+                downloader.BeginDownload();
+                Assert.True(SpinWait.SpinUntil(() => new FileInfo(path).Length > 0, 20000));
+
+                downloader.Pause();
+                Assert.True(SpinWait.SpinUntil(() => downloader.Status == DownloadStatus.Paused, 20000));
+                Thread.Sleep(300);
+                Assert.Equal(DownloadStatus.Paused, downloader.Status);
+                Assert.Equal(0, completed);
+                downloader.BeginResume();
+
+                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref completed) == 1, 20000));
+                Assert.Equal(DownloadStatus.Completed, downloader.Status);
+                Assert.Equal(data, File.ReadAllBytes(path));
+                // DownloadTask divides by the total: every report it gets carries one.
+                Assert.Equal(new long[] { data.Length }, totals);
             }
             File.Delete(path);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -6,7 +7,8 @@ using System.Threading;
 namespace WperHelper.Tests
 {
     /// <summary>
-    /// Serves one file on 127.0.0.1, with or without byte ranges, counting the GET requests.
+    /// Serves one file on 127.0.0.1, with or without byte ranges and its length, counting the GET
+    /// requests and the bytes each one was sent.
     /// </summary>
     public sealed class TestHttpServer : IDisposable
     {
@@ -35,6 +37,16 @@ namespace WperHelper.Tests
         public int Gets;
 
         public int RangeGets;
+
+        /// <summary>
+        /// False: no Content-Length, the file goes in chunks.
+        /// </summary>
+        public bool SendLength = true;
+
+        /// <summary>
+        /// The bytes sent for each GET, by its number from 1.
+        /// </summary>
+        public readonly ConcurrentDictionary<int, long> Sent = new ConcurrentDictionary<int, long>();
 
         private void Serve()
         {
@@ -67,11 +79,14 @@ namespace WperHelper.Tests
                 response.AddHeader("Content-Disposition", "attachment; filename=\"rom v2.zip\"");
                 if (context.Request.HttpMethod == "HEAD")
                 {
-                    response.ContentLength64 = data.Length;
+                    if (SendLength)
+                    {
+                        response.ContentLength64 = data.Length;
+                    }
                     response.Close();
                     return;
                 }
-                Interlocked.Increment(ref Gets);
+                int number = Interlocked.Increment(ref Gets);
                 if (acceptRanges && range != null)
                 {
                     Interlocked.Increment(ref RangeGets);
@@ -81,10 +96,19 @@ namespace WperHelper.Tests
                     response.StatusCode = 206;
                     response.AddHeader("Content-Range", string.Format("bytes {0}-{1}/{2}", start, end, data.Length));
                 }
-                response.ContentLength64 = end - start + 1;
+                if (SendLength)
+                {
+                    response.ContentLength64 = end - start + 1;
+                }
+                else
+                {
+                    response.SendChunked = true;
+                }
                 for (long at = start; at <= end; at += 8192)
                 {
-                    response.OutputStream.Write(data, (int)at, (int)Math.Min(8192, end + 1 - at));
+                    int count = (int)Math.Min(8192, end + 1 - at);
+                    response.OutputStream.Write(data, (int)at, count);
+                    Sent.AddOrUpdate(number, count, (key, sent) => sent + count);
                     Thread.Sleep(delay);
                 }
                 response.Close();

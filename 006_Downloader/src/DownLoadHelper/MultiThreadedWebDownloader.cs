@@ -202,8 +202,8 @@ namespace Downloader.DownLoadHelper
         }
 
         /// <summary>
-        /// The last thread to stop decides the status: a finished file is Completed, a pause or a
-        /// failure leaves it Paused, a cancel deletes it.
+        /// The last thread to stop decides the status: a finished file (of unknown length: a stream
+        /// read to its end) is Completed, a pause or a failure leaves it Paused, a cancel deletes it.
         /// </summary>
         private void EndThread(bool failed)
         {
@@ -218,7 +218,7 @@ namespace Downloader.DownLoadHelper
                 {
                     next = DownloadStatus.Canceled;
                 }
-                else if (TotalSize == 0 ? !failed : Enumerable.Range(0, _positions.Length).All(i => _positions[i] >= _ends[i]))
+                else if (TotalSize == 0 ? !failed && _status == DownloadStatus.Downloading : Enumerable.Range(0, _positions.Length).All(i => _positions[i] >= _ends[i]))
                 {
                     next = DownloadStatus.Completed;
                 }
@@ -250,7 +250,7 @@ namespace Downloader.DownLoadHelper
         }
 
         /// <summary>
-        /// Reports at most four times a second, and always at the end.
+        /// Reports at most four times a second while the length is known, and always at the end.
         /// </summary>
         private void ReportProgress(bool last)
         {
@@ -259,7 +259,7 @@ namespace Downloader.DownLoadHelper
             {
                 DateTime now = DateTime.Now;
                 double seconds = (now - _lastReportTime).TotalSeconds;
-                if (!last && seconds < 0.25)
+                if (!last && (seconds < 0.25 || TotalSize == 0))
                 {
                     return;
                 }
