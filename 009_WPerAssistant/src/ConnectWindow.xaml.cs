@@ -72,9 +72,9 @@ namespace WPerAssistant
         /// </summary>
         private void ConnectWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            // Device data is loaded only when the list is empty. Setting SelectedIndex to 0 then
-            // picks the first entry, if there is one.
-            if (cb_devices.Items.Count == 0)
+            // Device data is loaded again while no device is selected. Setting SelectedIndex to 0
+            // then picks the first entry, if there is one.
+            if (cb_devices.SelectedItem == null)
             {
                 this._deviceData.LoadDeviceData();
                 cb_devices.SelectedIndex = 0;

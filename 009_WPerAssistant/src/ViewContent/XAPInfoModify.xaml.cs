@@ -69,7 +69,7 @@ namespace WPerAssistant.ViewContent
             templist[0].SetAttributeValue(XName.Get("BitsPerPixel"), this.rb_BitsPerPixel_16.IsChecked == true ? "16" : "32");
             // "0" means the Default hub radio is checked; any other state writes "5".
             templist[0].SetAttributeValue(XName.Get("HubType"), this.rb_HubType_Default.IsChecked == true ? "0" : "5");
-            templist[0].SetAttributeValue(XName.Get("Genre"), this.rb_APPType_Soft.IsChecked == true ? "Apps.Normal" : "Apps.Games");
+            templist[0].SetAttributeValue(XName.Get("Genre"), this.rb_APPType_Soft.IsChecked == true ? "apps.normal" : "apps.games");
             // PublisherID and Resolutions are only written for platform version "7.10". Other
             // versions keep these manifest parts as loaded.
             if (xap.PlatformVersion == "7.10")
