@@ -36,16 +36,18 @@ namespace SDKDownloader.Pages
             {
                 case "NetFx40":
                     txtBlock_Status.Text = "准备下载 .NET Framework 4.0";
-                    DownloadUrl = "http://www.microsoft.com/en-us/download/details.aspx?id=17851";
+                    DownloadUrl = "https://download.microsoft.com/download/1/B/E/1BE39E79-7E39-46A3-96FF-047F95396215/dotNetFx40_Full_setup.exe";
                     break;
                 case "NetFx45":
                     txtBlock_Status.Text = "准备下载 .NET Framework 4.5";
-                    DownloadUrl = "http://www.microsoft.com/en-us/download/details.aspx?id=30653";
+                    DownloadUrl = "https://download.microsoft.com/download/B/A/4/BA4A7E71-2906-4B2D-A0E1-80CF16844F5F/dotNetFx45_Full_setup.exe";
                     break;
             }
         }
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded comes again each time the page is shown; the download starts only once.
+            Loaded -= MainWindow_Loaded;
             downloader = new WebClient();
             downloader.DownloadProgressChanged += new DownloadProgressChangedEventHandler(downloader_DownloadProgressChanged);
             downloader.DownloadFileCompleted += new AsyncCompletedEventHandler(downloader_DownloadFileCompleted);
@@ -83,6 +85,12 @@ namespace SDKDownloader.Pages
             {
                 Directory.CreateDirectory(FildDownloadedFolder);
             }
+            // An unknown argument, or no fragment yet, names nothing to download.
+            if (DownloadUrl == null)
+            {
+                ReportError("未指定下载地址");
+                return;
+            }
             downloader.DownloadFileAsync(new Uri(DownloadUrl), FildDownloadedPath);
         }
 
@@ -101,6 +109,10 @@ namespace SDKDownloader.Pages
                 {
                     txtBlock_Status.Text = "下载过程发生错误";
                 }
+            }
+            else
+            {
+                ReportError("下载过程发生错误：" + e.Error.Message);
             }
         }
 
@@ -124,6 +136,7 @@ namespace SDKDownloader.Pages
             {
                 ReportProgress("执行安装过程", "", 100);
                 string installPath = FildDownloadedFolder + "\\DotNet.exe";
+                InstallerSignature.Verify(installPath);
                 installProcess = Process.Start(installPath);
                 this.timer = new Timer(new TimerCallback(timer_Tick), null, 0, 500);
             }

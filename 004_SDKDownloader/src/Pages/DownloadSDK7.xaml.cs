@@ -49,6 +49,8 @@ namespace SDKDownloader.Pages
         /// <param name="e"></param>
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded comes again each time the page is shown; the download starts only once.
+            this.Loaded -= MainWindow_Loaded;
             unzipper = new BackgroundWorker();
             unzipper.WorkerReportsProgress = true;
             unzipper.DoWork += unzipper_DoWork;
@@ -154,6 +156,8 @@ namespace SDKDownloader.Pages
 
                 // 安装
                 var InstallerPath = FildDownloadedFolder + @"\" + InstallerExeName;
+                // 校验签名，被篡改的安装包不执行
+                InstallerSignature.Verify(InstallerPath);
                 // 启动安装程序
                 var installProcess = Process.Start(InstallerPath);
 
@@ -197,7 +201,7 @@ namespace SDKDownloader.Pages
         {
             ReportProgress("Restarting...", 100);
 
-            var processes = Process.GetProcessesByName("WP8SDKHelper.exe");
+            var processes = Process.GetProcessesByName("WP8SDKHelper");
             if (processes != null && processes.Length > 0)
             {
                 var current = processes[0];
@@ -225,6 +229,7 @@ namespace SDKDownloader.Pages
         {
             if (e.Error != null)
             {
+                ReportError("Download Error:" + e.Error.Message);
                 return;
             }
 
@@ -239,7 +244,7 @@ namespace SDKDownloader.Pages
         /// <param name="e"></param>
         private void downloader_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            ReportProgress(string.Format("Downloaded {0}MB of {1}MB", (e.BytesReceived / 1000.0).ToString("F"), (e.TotalBytesToReceive / 1000.0).ToString("F")), e.ProgressPercentage);
+            ReportProgress(string.Format("Downloaded {0}MB of {1}MB", (e.BytesReceived / 1000000.0).ToString("F"), (e.TotalBytesToReceive / 1000000.0).ToString("F")), e.ProgressPercentage);
         }
 
         /// <summary>

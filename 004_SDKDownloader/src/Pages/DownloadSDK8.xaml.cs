@@ -45,6 +45,8 @@ namespace SDKDownloader.Pages {
        
         private void MainWindow_Loaded(object sender, RoutedEventArgs e) {
 
+            // Loaded comes again each time the page is shown; the download starts only once.
+            this.Loaded -= MainWindow_Loaded;
             downloader = new WebClient();
             unzipper = new BackgroundWorker();
             unzipper.WorkerReportsProgress = true;
@@ -116,7 +118,8 @@ namespace SDKDownloader.Pages {
                 ReportProgress("SDK Ready for Install", 100);
                 bool? u = ModernDialog.ShowMessage("Do you want to install the SDK now ?", "Install", MessageBoxButton.OKCancel);
                 if (u.Value) {
-                    StartInstall();      
+                    // The installers run one after another and are waited for, so off the UI thread.
+                    ThreadPool.QueueUserWorkItem(o => StartInstall());
                 } else {
                     txtBlock_Status.Text = "Install Cancelled";
                 }
@@ -135,6 +138,11 @@ namespace SDKDownloader.Pages {
             string WPSDKIMAGE = FildDownloadedFolder + @"\WPSDKIMAGE.msi";
 
             try {
+
+                // 校验签名，被篡改的安装包不执行
+                InstallerSignature.Verify(WPSDK7);
+                InstallerSignature.Verify(WPSDK8);
+                InstallerSignature.Verify(WPSDKIMAGE);
 
                 ReportProgress("Windows Phone SDK 8.0", 100);
 
@@ -207,6 +215,7 @@ namespace SDKDownloader.Pages {
             // IF ERROR
             if (e.Error != null) {
                 // STOP
+                ReportError("Download Error:\n" + e.Error.Message);
                 return;
             }
             // OTHERWISE
@@ -217,7 +226,7 @@ namespace SDKDownloader.Pages {
 
         void downloader_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e) {
             // REPORT PROGRESS
-            ReportProgress(string.Format("{0} of {1} MB Complete", ((double)e.BytesReceived / 1000).ToString("0.00"), ((double)e.TotalBytesToReceive / 1000).ToString("0.00")), e.ProgressPercentage);
+            ReportProgress(string.Format("{0} of {1} MB Complete", ((double)e.BytesReceived / 1000000).ToString("0.00"), ((double)e.TotalBytesToReceive / 1000000).ToString("0.00")), e.ProgressPercentage);
 
         }
 
