@@ -118,16 +118,17 @@ namespace PelroRia
             {
                 return;
             }
-            // The worker sets Value to the loop index, so the last file sets it to Count - 1. For
-            // example, 5 files give Maximum 4, and the bar reaches 100% on the fifth.
-            pb_show.Maximum = list_file.Items.Count - 1;
+            // The worker sets Value to the number of finished files, so 5 files give Maximum 5,
+            // and the bar reaches 100% on the fifth.
+            pb_show.Maximum = list_file.Items.Count;
             pb_show.Value = 0;
             btn_out.Content = Runtime2.StringTable.Wkl3E64K3(808);
-            // The list and buttons stay disabled while the worker reads the list items. They are
-            // restored by ResetAfterExport and work_RunWorkerCompleted.
+            // The list and buttons, clear included, stay disabled while the worker reads the list
+            // items. They are restored by ResetAfterExport and work_RunWorkerCompleted.
             btn_out.IsEnabled = false;
             list_file.IsEnabled = false;
             btn_borwser.IsEnabled = false;
+            btn_null.IsEnabled = false;
             // ExportReport detaches itself when done, so it is attached again on every export.
             m_Worker.DoWork += ExportReport;
             // The chosen report path travels as the worker argument and is read back as
@@ -181,7 +182,7 @@ namespace PelroRia
                 reportText.Append(Runtime2.StringTable.Wkl3E64K3(698));
                 // Runs after all text for file i is appended, so the bar advances once per
                 // finished file.
-                this.Dispatcher.Invoke(new Action(() => { pb_show.Value = i; }));
+                this.Dispatcher.Invoke(new Action(() => { pb_show.Value = i + 1; }));
             }
 
             // Passing false overwrites an existing file at the chosen path.
@@ -202,19 +203,29 @@ namespace PelroRia
             btn_out.Content = Runtime2.StringTable.Wkl3E64K3(928);
             btn_out.IsEnabled = true;
             btn_borwser.IsEnabled = true;
+            btn_null.IsEnabled = true;
             list_file.Items.Clear();
             ClearShowText();
         }
 
         /// <summary>
         /// Runs on the UI thread after either job. It clears FilePath and the progress counter so
-        /// the next selection starts from 0.
+        /// the next selection starts from 0, and detaches both jobs, so a job that threw does not
+        /// run again on the next selection. A job that threw is shown and the buttons come back.
         /// </summary>
         private void work_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             list_file.IsEnabled = true;
             FilePath = null;
             progressValue = 0;
+            m_Worker.DoWork -= ExportReport;
+            m_Worker.DoWork -= CopyBase;
+            if (e.Error != null)
+            {
+                btn_out.Content = Runtime2.StringTable.Wkl3E64K3(928);
+                btn_out.IsEnabled = btn_null.IsEnabled = btn_borwser.IsEnabled = true;
+                MessageBox.Show(e.Error.Message);
+            }
         }
 
         #endregion
