@@ -16,7 +16,7 @@ namespace ROMFlasher
 			{
 				return "开始刷机";
 			}
-			if (message.Contains("Sending 'cache'"))
+			if (message.Contains("Sending 'userdata'"))
 			{
 				message = message.Replace("Sending 'userdata'", "Sending 'userdata' 部分文件可能存在中文字符，该进度条为过时进度条，请耐心等待...");
 				return message;

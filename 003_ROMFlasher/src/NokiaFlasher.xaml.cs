@@ -92,6 +92,8 @@ namespace ROMFlasher
 
             btn_Flash.IsEnabled = true;
 
+            // Removed first, so a second package does not attach the handler twice.
+            flasher.StatusMessage -= OnStatusMessage;
             flasher.StatusMessage += OnStatusMessage;
             flasher.ClearDllProgressStatusHandler();
             flasher.DllProgressStatus += OnDllProgressStatus;
@@ -248,6 +250,8 @@ namespace ROMFlasher
             }
             else if (_next)
             {
+                // Used once: the next package loaded is flashed again.
+                _next = false;
                 txtRomPath.Text = "";
                 btn_Flash.IsEnabled = false;
                 if (Directory.Exists(flasher.FolderPath))

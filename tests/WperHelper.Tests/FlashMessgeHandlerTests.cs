@@ -13,10 +13,10 @@ namespace WperHelper.Tests
         }
 
         [Fact]
-        public void ConvertMessageNotesUserdataOnCacheLinesAndKeepsOtherMessages()
+        public void ConvertMessageNotesUserdataLinesAndKeepsOtherMessages()
         {
-            Assert.Equal("Sending 'cache' Sending 'userdata' 部分文件可能存在中文字符，该进度条为过时进度条，请耐心等待...",
-                FlashMessgeHandler.ConvertMessage("Sending 'cache' Sending 'userdata'"));
+            Assert.Equal("Sending 'userdata' 部分文件可能存在中文字符，该进度条为过时进度条，请耐心等待... (1/3)",
+                FlashMessgeHandler.ConvertMessage("Sending 'userdata' (1/3)"));
             Assert.Equal("Sending 'cache'", FlashMessgeHandler.ConvertMessage("Sending 'cache'"));
             Assert.Equal("Phone ready", FlashMessgeHandler.ConvertMessage("Phone ready"));
         }
