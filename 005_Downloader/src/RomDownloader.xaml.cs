@@ -107,7 +107,10 @@ namespace Downloader
             ConfigurationManager.ConfigurationChanged += new ConfigurationChangedHandler(ConfigurationManager_ConfigurationChanged);
         }
 
-        public void End() { }
+        public void End()
+        {
+            ConfigurationManager.ConfigurationChanged -= ConfigurationManager_ConfigurationChanged;
+        }
 
         #endregion
 

@@ -109,9 +109,8 @@ namespace Downloader
             get
             {
                 // Every Environment.NewLine in the stored text is replaced with the looked-up
-                // string on each read, and the field keeps the raw text. Reading this while
-                // _updates is null throws, because Replace is called on it. ClearField sets it to
-                // "".
+                // string on each read, and the field keeps the raw text. The field starts as "",
+                // as ClearField leaves it, so a new instance reads "".
                 return ((string)ReplaceText(_updates, GetNewLine(), StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(512)));
             }
             set
@@ -124,7 +123,7 @@ namespace Downloader
                 }
             }
         }
-        private string _updates;
+        private string _updates = "";
 
         /// <summary>
         /// 工具附件（包含驱动及附加工具）
@@ -400,8 +399,7 @@ namespace Downloader
             builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1272), VersionOS, Environment.NewLine));
             builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1312), VersionDriver, Environment.NewLine));
             builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1352), IntroUrl, Environment.NewLine));
-            // Updates is read through its getter, so its newlines have already been replaced. If
-            // _updates is null, this throws.
+            // Updates is read through its getter, so its newlines have already been replaced.
             builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1422), Updates, Environment.NewLine));
 
             return builder.ToString();

@@ -1,4 +1,5 @@
 using System;
+using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
 using FirstFloor.ModernUI.Windows.Navigation;
@@ -62,6 +63,7 @@ namespace Downloader
 
         public void End()
         {
+            ConfigurationManager.ConfigurationChanged -= ConfigurationManager_ConfigurationChanged;
         }
 
         #endregion
@@ -112,10 +114,11 @@ namespace Downloader
                 if (!CoreServices.IsConnectInternet())
                 {
                     FirstFloor.ModernUI.Windows.Controls.ModernDialog.ShowMessage(LanguageManager.GetLanguageMessage("PleaseCheckNet"), LanguageManager.GetLanguageMessage("NetError"), MessageBoxButton.OK);
-                    // With no connection, the box and button are disabled; nothing in this class
-                    // enables them again.
+                    // With no connection, the box and button are disabled until the network is
+                    // available again.
                     BtnSearch.IsEnabled = false;
                     TxtSearchKey.IsEnabled = false;
+                    NetworkChange.NetworkAvailabilityChanged += NetworkChange_NetworkAvailabilityChanged;
                 }
                 else
                 {
@@ -125,6 +128,21 @@ namespace Downloader
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, action);
                 }
             }
+        }
+
+        private void NetworkChange_NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
+        {
+            if (!e.IsAvailable)
+            {
+                return;
+            }
+            NetworkChange.NetworkAvailabilityChanged -= NetworkChange_NetworkAvailabilityChanged;
+            // Raised on a thread of the system, so the controls are changed on the dispatcher.
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                BtnSearch.IsEnabled = true;
+                TxtSearchKey.IsEnabled = true;
+            }));
         }
 
         private void BtnDownload_Click(object sender, RoutedEventArgs e)

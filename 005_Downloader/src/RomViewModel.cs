@@ -347,7 +347,7 @@ namespace Downloader
 					{
 						StringLookup.StringTable.Get(2236)
 					}, StringSplitOptions.None);
-					if (fields.Length > 8)
+					if (fields.Length > 11)
 					{
 						RomInfo romInfo = new RomInfo
 						{
@@ -364,11 +364,11 @@ namespace Downloader
 							OSTitle = fields[10],
 							OSId = int.Parse(fields[11])
 						};
-						// Records with more than 12 fields also carry brand, catalog, ROM id,
-						// passwords, creation time and hash codes; shorter records get only the
-						// first twelve values. int.Parse and DateTime.Parse throw on malformed
-						// text.
-						if (fields.Length > 12)
+						// Records of 21 fields also carry brand, catalog, ROM id, passwords,
+						// creation time and hash codes; shorter records get only the first twelve
+						// values, and records under twelve fields are skipped. int.Parse and
+						// DateTime.Parse throw on malformed text.
+						if (fields.Length > 20)
 						{
 							romInfo.Brand = fields[12];
 							romInfo.Catalog = fields[13];
@@ -499,11 +499,16 @@ namespace Downloader
 			SerializableDictionary<string, string> result = e.ServerFunctionResults;
 			if (this.IsSuccessful(result))
 			{
+				string key = this.resultKey;
 				// Bound collections must be changed on the UI thread, so the handlers are queued
-				// on the dispatcher; the server event may arrive on another thread.
+				// on the dispatcher; the server event may arrive on another thread. A request made
+				// meanwhile replaces resultKey, and this older response is then dropped.
 				Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(delegate()
 				{
-					this.OnProcessServerData(result);
+					if (this.resultKey == key)
+					{
+						this.OnProcessServerData(result);
+					}
 				}));
 				// Set as soon as the work is queued, before the handlers have run.
 				this.IsLoaded = true;

@@ -7,10 +7,10 @@ namespace WperHelper.Tests
     public class RomInfoTests
     {
         [Fact]
-        public void UpdatesReplacesEveryLineBreakAndThrowsWhileUnset()
+        public void UpdatesReplacesEveryLineBreakAndReadsEmptyWhileUnset()
         {
             RomInfo rom = new RomInfo();
-            Assert.Throws<NullReferenceException>(() => rom.Updates);
+            Assert.Equal("", rom.Updates);
 
             rom.Updates = "a" + Environment.NewLine + "b" + Environment.NewLine;
             Assert.Equal("a#512b#512", rom.Updates);
@@ -36,12 +36,9 @@ namespace WperHelper.Tests
         }
 
         [Fact]
-        public void IntroIsRebuiltFromTheCurrentFieldsOnEachRead()
+        public void IntroIsBuiltOnANewRom()
         {
             RomInfo rom = new RomInfo();
-            Assert.Throws<NullReferenceException>(() => rom.Intro);
-
-            rom.Updates = "";
             Assert.Equal("#1158#1194#1234#1272#1312#1352#1422", rom.Intro);
         }
     }
