@@ -326,9 +326,19 @@ namespace Downloader
         private string __md5Code;
 
         /// <summary>  
-        /// 日志  
+        /// 日志；调用者设置之前写入本类的日志  
         /// </summary>  
-        private ILog __logger;
+        private ILog __logger = LogManager.GetLogger(typeof(DownloadTask));
+
+        /// <summary>  
+        /// 当前文件校验失败的次数  
+        /// </summary>  
+        private int __verifyFailures;
+
+        /// <summary>  
+        /// 校验失败后重新下载的最多次数  
+        /// </summary>  
+        private const int MaxVerifyRetries = 3;
 
 
         private string __romID;
@@ -371,13 +381,14 @@ namespace Downloader
             this.__proxy = proxy;
             this.__downloadPath = downloadPath;
             this.__bExitConsultation = false;
-            if (StartNow)
-            {
-                StartDownloadNow();
-            }
+            // The folder is made first, so a download started now has somewhere to go.
             if (!System.IO.Directory.Exists(downloadPath))
             {
                 System.IO.Directory.CreateDirectory(downloadPath);
+            }
+            if (StartNow)
+            {
+                StartDownloadNow();
             }
         }
         #endregion
@@ -499,9 +510,10 @@ namespace Downloader
             catch
             {
                 // CheckUrl or the name derivation failed. FileName now holds the message text, and
-                // the steps below still run with it.
+                // the file is skipped.
                 FileName = string.Format( StringUtils.ReadLang("TXT_CANT_DOWNLOADED"), __md5ServerUrl);
                 Logger.Error(StringUtils.ReadLang("TXT_CANT_DOWNLOADED") + __md5ServerUrl);
+                return SkipFile();
             }
             Logger.Info("正在下载:" + FileName);
 
@@ -527,6 +539,7 @@ namespace Downloader
             {
                 FileName = ex.Message;
                 Logger.Error("下载失败:" + ex.Message);
+                return SkipFile();
             }
 
             // A verification retry does not count again, and the flag is cleared so the next file
@@ -534,6 +547,7 @@ namespace Downloader
             if (!this.__bExitConsultation)
             {
                 __currentCount++;
+                __verifyFailures = 0;
             }
             this.__bExitConsultation = false;
 
@@ -543,6 +557,28 @@ namespace Downloader
             return true;
         }
 
+        /// <summary>
+        /// The head entry cannot be downloaded: it is counted, shown in Status, dropped from UrlList
+        /// and the next entry starts. With none left the task ends and raises DownloadTaskFinished,
+        /// so the queue goes on. Always returns true, as the task has been dealt with.
+        /// </summary>
+        private bool SkipFile()
+        {
+            if (!this.__bExitConsultation)
+            {
+                __currentCount++;
+            }
+            this.__bExitConsultation = false;
+            Status = string.Format(StringUtils.ReadLang("TXT_CANT_DOWNLOADED"), __md5ServerUrl);
+            UrlList.Remove(__md5ServerUrl);
+            // No downloader counts as Waiting, so this task no longer holds the queue.
+            __webDownloader = null;
+            if (!StartDownloadNow() && DownloadTaskFinished != null)
+            {
+                DownloadTaskFinished(this, new DownloadTaskFinishedEventArgs());
+            }
+            return true;
+        }
 
         /// <summary>
         /// Scales by powers of 1024 and formats to two decimals without a unit: 1,572,864 bytes
@@ -629,9 +665,8 @@ namespace Downloader
                     //计算进度和速度  
                     Received = Convert.ToInt32(((Convert.ToDouble(__currentCount) - 1) / Convert.ToDouble(__fileTotalCount) + Convert.ToDouble(e.ReceivedSize) / Convert.ToDouble(__fileTotalCount * e.TotalSize)) * 100);
 
-                    // FormatFileSize yields a bare number; the unit text comes from the language
-                    // file.
-                    Speed = FormatFileSize(e.DownloadSpeed) + StringUtils.ReadLang("TXT_LAB_SPEED_KB");
+                    // The speed in KB; the unit text comes from the language file.
+                    Speed = (e.DownloadSpeed / 1024d).ToString("f2") + StringUtils.ReadLang("TXT_LAB_SPEED_KB");
 
                     RateOfProgress = FormatFileSize(e.ReceivedSize) + "/" + FormatFileSize(e.TotalSize);
 
@@ -676,6 +711,13 @@ namespace Downloader
                         Logger.Warn( FileName + "Verification failed:");
                         //校验失败,重新下载当前文件  
                         __bExitConsultation = true;
+                        // After MaxVerifyRetries downloads that all fail the check, the file is
+                        // given up and the queue goes on.
+                        if (++__verifyFailures > MaxVerifyRetries)
+                        {
+                            SkipFile();
+                            return;
+                        }
                         // The entry stays at the head of the list, so this restarts the same file.
                         // StartDownloadNow deletes the failed copy, and the flag set above stops
                         // it from being counted or listed twice.

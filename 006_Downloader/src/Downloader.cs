@@ -116,6 +116,7 @@ namespace Downloader
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void End()
         {
+            ((IConfigurationManager)ConfigurationManager).ConfigurationChanged -= (ConfigurationChangedHandler)OnConfigurationChanged;
 
             // Stops every task in the list, whatever its status.
             foreach (DownloadTask current in ViewModel.Tasks)

@@ -59,6 +59,7 @@ namespace Downloader
 		/// </summary>
 		public void End()
 		{
+			ConfigurationManager.ConfigurationChanged -= EvtConfigurationChanged;
 			SaveConfiguration();
 		}
 
@@ -239,7 +240,8 @@ namespace Downloader
 							coreServices.GetPluginResult("RomDownload", serviceArg);
 						}));
 					var frame = (FirstFloor.ModernUI.Windows.Controls.ModernFrame)FirstFloor.ModernUI.Windows.Navigation.NavigationHelper.FindFrame(null, this);
-					frame.Source = new Uri("http://game.romhacking.net/resource.html?id=", UriKind.RelativeOrAbsolute);
+					// RomDownload shows the ROM's info, so the frame goes to that plug-in.
+					frame.Source = new Uri("RomDownload", UriKind.RelativeOrAbsolute);
 				}
 			}
 		}

@@ -49,6 +49,7 @@ namespace Downloader
 
         public void End()
         {
+            ConfigurationManager.ConfigurationChanged -= this.ConfigurationManager_SaveDownloadPathChanged;
         }
 
         private void btnSelectFolder_Click(object sender, RoutedEventArgs e)

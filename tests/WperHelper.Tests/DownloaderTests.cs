@@ -120,6 +120,42 @@ namespace WperHelper.Tests
         }
 
         [Fact]
+        public void FilesThatCannotStartAreSkippedAndTheTaskEnds()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "dl-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            string refused = string.Format("http://127.0.0.1:{0}/roms/a.zip", ((System.Net.IPEndPoint)probe.LocalEndpoint).Port);
+            probe.Stop();
+            try
+            {
+                // Started at once, before any logger is set: the server cannot be reached.
+                DownloadTask now = new DownloadTask(new List<string> { refused }, null, folder, true, "");
+                Assert.Equal("无法下载：" + refused, now.Status);
+                Assert.Equal(DownloadStatus.Waiting, now.GetStatus());
+
+                // The second file's name is taken by a folder, so its download cannot begin.
+                using (TestHttpServer server = new TestHttpServer(MakeFile(), true, 0))
+                {
+                    Directory.CreateDirectory(folder + "roms_rom v2.zip.download");
+                    DownloadTask task = new DownloadTask(new List<string> { refused, server.Url }, null, folder, false, "");
+                    int finished = 0;
+                    task.DownloadTaskFinished += (s, e) => finished++;
+                    task.StartDownload();
+
+                    Assert.Equal(1, finished);
+                    Assert.Equal(DownloadStatus.Waiting, task.GetStatus());
+                    Assert.Equal("无法下载：" + server.Url, task.Status);
+                    Assert.Equal(0, server.Gets);
+                }
+            }
+            finally
+            {
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void FinishedTaskInfoLineReadsBackTheSixFields()
         {
             FinishedTask task = new FinishedTask("运行", "NokiaFlasher", "FlashReady", "a|b", "file:ftp#890<x#890#02>rom\r\n", "12");
