@@ -1,5 +1,5 @@
 namespace Ornithopter.Common {
-    public class DisposableObject {
+    public class DisposableObject : System.IDisposable {
         public void Dispose()
         {
             Dispose(true);

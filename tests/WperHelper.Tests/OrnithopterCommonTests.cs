@@ -66,5 +66,18 @@ namespace WperHelper.Tests
             sample.Serialized += (s, e) => { throw new InvalidOperationException(); };
             Assert.Equal("a", XmlSerializableObject.LoadFromXmlText<Sample>(sample.GenerateXmlText()).Name);
         }
+
+        [Fact]
+        public void DisposingThroughIDisposableReleasesTheListeners()
+        {
+            List<string> raised = new List<string>();
+            Sample sample = new Sample { Name = "a" };
+            sample.Serialized += (s, e) => raised.Add("Serialized");
+            using ((IDisposable)sample)
+            {
+            }
+            sample.GenerateXmlText();
+            Assert.Empty(raised);
+        }
     }
 }
