@@ -186,7 +186,12 @@ namespace WPerAssistant
                 // file without its extension. With the default "UnZip" folder under the app
                 // directory, Game.xap maps to ...\UnZip\Game.
                 string pluginConfiguration = this.ConfigurationManager.GetPluginConfiguration<string>("WPerAssistant", "Setting", "CachedDir", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UnZip"));
-                Directory.Delete(string.Format(@"{0}\{1}", pluginConfiguration, Path.GetFileNameWithoutExtension(this.SelectXAP.FileName)), true);
+                string folder = string.Format(@"{0}\{1}", pluginConfiguration, Path.GetFileNameWithoutExtension(this.SelectXAP.FileName));
+                // As in Clear_Click, a folder never unpacked or already deleted is skipped.
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
             }
             // Clears the detail pane so it no longer shows the removed package.
             this.grid_showmessage.DataContext = null;
@@ -328,12 +333,14 @@ namespace WPerAssistant
         /// <summary>
         /// Runs on the worker thread. Items are handled in list order, and each one ends with its
         /// own Status of OK, error or not installed, so the grid shows the outcome per package.
+        /// The packages are read from the model's list, which the grid shows: the grid's own items
+        /// belong to the UI thread.
         /// </summary>
         private void InstallAllWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            for (int i = 0; i < this.dg_list.Items.Count; i++)
+            for (int i = 0; i < this.model.XAPItems.Count; i++)
             {
-                XAPClass xap = this.dg_list.Items[i] as XAPClass;
+                XAPClass xap = this.model.XAPItems[i];
                 // The status TextBlock belongs to the UI thread, so it is set through the
                 // Dispatcher. Invoke waits until the text is shown before the install starts. xap
                 // is declared inside the loop, so each lambda captures the package for its own
@@ -393,9 +400,9 @@ namespace WPerAssistant
 
         private void UninstallAllWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            for (int i = 0; i < this.dg_list.Items.Count; i++)
+            for (int i = 0; i < this.model.XAPItems.Count; i++)
             {
-                XAPClass xap = this.dg_list.Items[i] as XAPClass;
+                XAPClass xap = this.model.XAPItems[i];
                 this.Dispatcher.Invoke(new Action(() => this.txt_status.Text = string.Format(LanguageResource.UnIntallStart, xap.Name)));
                 xap.Status = LanguageResource.UnIntalling;
                 try

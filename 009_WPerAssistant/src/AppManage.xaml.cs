@@ -463,12 +463,16 @@ namespace WPerAssistant {
         }
 
         /// <summary>
-        /// Every transfer ends by reloading the current folder so the grid shows the new contents.
+        /// Every transfer ends by reloading the current folder so the grid shows the new contents;
+        /// a failed one shows its error first. The reload locks the UI until its own completion.
         /// </summary>
         private void FileTransfer_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            LoadFiles();
+            if (e.Error != null) {
+                ModernDialog.ShowMessage(e.Error.Message, "", MessageBoxButton.OK);
+            }
             this.IsEnabled = true;
             pb_loadshow.Visibility = Visibility.Collapsed;
+            LoadFiles();
             unityHandler.BgWorker.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(FileTransfer_RunWorkerCompleted);
             unityHandler.BgWorker.Dispose();
         }

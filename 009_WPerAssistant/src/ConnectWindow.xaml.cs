@@ -147,15 +147,16 @@ namespace WPerAssistant
         /// <summary>
         /// Runs on the worker thread, so every control access goes through the Dispatcher. The
         /// order matters: the leftover helper is stopped first, the bundled helper runs to
-        /// completion, and only then is the connection attempted.
+        /// completion, and only then is the connection attempted. A failure of any step shows the
+        /// error state.
         /// </summary>
         private void worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            this.windowsClear();
-            this.runHelperProcess();
-
             try
             {
+                this.windowsClear();
+                this.runHelperProcess();
+
                 // The argument is the combo box selection passed to RunWorkerAsync. With no
                 // selection, or an item of another type, this throws, and the catch shows the
                 // error state.
@@ -219,9 +220,9 @@ namespace WPerAssistant
             process.StartInfo.CreateNoWindow = true;
             process.Start();
 
-            // Blocks the worker thread until the helper exits. If the helper never exits, the
-            // connection attempt below never starts.
-            process.WaitForExit();
+            // Blocks the worker thread until the helper exits, for one minute at most; a helper
+            // still running then shows the error state.
+            process.WaitForExit(60000);
 
             if (!process.HasExited)
             {

@@ -274,11 +274,11 @@ namespace WPerAssistant
                     xap.Status = (string)"N/A";
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // Device errors during uninstall are reported as "not installed".
-                e.Result = string.Format("{0} is have not installed", xap.Name);
-                xap.Status = (string)"N/A";
+                // Device errors during uninstall are reported as failures, as in IntsallApp.
+                e.Result = string.Format("ERROR:{0} {1}", xap.Name, ex.Message);
+                xap.Status = (string)"Failed";
             }
 
             BgWorker.DoWork-= new DoWorkEventHandler(this.UnIntsallAppFromXAPClass);
@@ -346,8 +346,10 @@ namespace WPerAssistant
         public void RunBackup(List<WPerAssistant.ViewsModel.WPApps> list, string savepath, string filepath)
         {
             // The work runs on the BackgroundWorker's thread, and StatusMessage is raised from
-            // there. An empty message marks the end of one app.
-            BgWorker.DoWork += delegate
+            // there. An empty message marks the end of one app. The job detaches itself at the
+            // end, as the other handlers do, since BgWorker is shared.
+            DoWorkEventHandler backup = null;
+            backup = delegate
             {
                 RemoteApplication app;
                 foreach (WPerAssistant.ViewsModel.WPApps wp in list)
@@ -373,7 +375,9 @@ namespace WPerAssistant
                     StatusMessage((object)this, "");
 
                 }
+                BgWorker.DoWork -= backup;
             };
+            BgWorker.DoWork += backup;
             BgWorker.RunWorkerAsync(list);
             this.savePath = savepath;
             this.filePath = filepath;
@@ -382,7 +386,8 @@ namespace WPerAssistant
         //fun for restore "datastore or wperapps",your should notice three parameters in the pending,one of those is your January to save path,the second is a list that is convenient for record the backup information and show it,the third is the path of the backup are files    
         public void RunRestore(List<WPerAssistant.ViewsModel.WPApps> list, string savepath, string filepath)
         {
-            BgWorker.DoWork += delegate
+            DoWorkEventHandler restore = null;
+            restore = delegate
             {
 
                 foreach (WPerAssistant.ViewsModel.WPApps item in list)
@@ -400,7 +405,9 @@ namespace WPerAssistant
                     StatusMessage((object)this, "");
 
                 }
+                BgWorker.DoWork -= restore;
             };
+            BgWorker.DoWork += restore;
             BgWorker.RunWorkerAsync(list);
             this.savePath = savepath;
             this.filePath = filepath;

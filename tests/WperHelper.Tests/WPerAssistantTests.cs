@@ -42,16 +42,16 @@ namespace WperHelper.Tests
   <App xmlns="""" ProductID=""{6a3b1c2d-0000-4000-8000-000000000001}"" Title=""Demo"" Version=""1.2.0.0"" Genre=""apps.normal""
        Author=""Ann"" Description=""A demo"" Publisher=""Pub"">
     <IconPath IsRelative=""true"" IsResource=""false"">ApplicationIcon.png</IconPath>
-    <ScreenResolutions><ScreenResolution Name=""WVGA"" /></ScreenResolutions>
+    <ScreenResolutions><ScreenResolution Name=""ID_RESOLUTION_WVGA"" /></ScreenResolutions>
   </App>
 </Deployment>";
 
         private const string Wp8Manifest = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <Deployment xmlns=""http://schemas.microsoft.com/windowsphone/2012/deployment"" AppPlatformVersion=""8.0"">
-  <DefaultLanguage xmlns="""" Title=""English"" />
+  <DefaultLanguage xmlns="""" code=""en-US"" />
   <App xmlns="""" ProductID=""{6a3b1c2d-0000-4000-8000-000000000002}"" Title=""Game"" Genre=""apps.games"" BitsPerPixel=""32""
        Story=""CPAPP"" PublisherID=""{11111111-2222-3333-4444-555555555555}"">
-    <ScreenResolutions><ScreenResolution Name=""WXGA"" /><ScreenResolution Name=""HD720P"" /></ScreenResolutions>
+    <ScreenResolutions><ScreenResolution Name=""ID_RESOLUTION_WXGA"" /><ScreenResolution Name=""ID_RESOLUTION_HD720P"" /></ScreenResolutions>
   </App>
 </Deployment>";
 
@@ -177,7 +177,7 @@ namespace WperHelper.Tests
             Assert.True(info.APPType_Game && !info.APPType_Soft);
             Assert.True(info.ISWP8);
             Assert.Equal("{11111111-2222-3333-4444-555555555555}", info.PublisherID);
-            Assert.Equal("English", info.DefaultLanguage);
+            Assert.Equal("en-US", info.DefaultLanguage);
         }
 
         [Fact]
@@ -253,7 +253,13 @@ namespace WperHelper.Tests
             Assert.Equal(new[] { "Start backing up Demo", "" }, messages);
 
             app.GetIsolatedStore().DeleteFile("save.dat");
-            RunWorker(handler, null, () => handler.RunRestore(apps, backup, ""));
+            // The restore runs on the worker the backup used, and the backup does not run again.
+            messages.Clear();
+            ManualResetEvent restored = new ManualResetEvent(false);
+            handler.BgWorker.RunWorkerCompleted += (s, e) => restored.Set();
+            handler.RunRestore(apps, backup, "");
+            Assert.True(restored.WaitOne(20000));
+            Assert.Equal(new[] { "Start restore Demo", "" }, messages);
             Assert.True(app.GetIsolatedStore().FileExists("save.dat"));
             Assert.Equal("level 3", File.ReadAllText(Path.Combine(folder, "phone", xap.Guid.ToString(), "save.dat")));
 

@@ -81,19 +81,19 @@ namespace WPerAssistant.ViewContent
  
                 if (this.cb_WVGA.IsChecked == true)
                 {
-                    resolutionlist = CheckNode(resolutionlist, "ID_CAP_HD720P") == true ? SetAttributeValue(resolutionlist, "ID_CAP_HD720P", true) : SetAttributeValue(resolutionlist, "ID_CAP_HD720P", false);
+                    resolutionlist = CheckNode(resolutionlist, "ID_CAP_WVGA") == true ? SetAttributeValue(resolutionlist, "ID_CAP_WVGA", true) : SetAttributeValue(resolutionlist, "ID_CAP_WVGA", false);
                 }
                 else
                 {                    
-                    resolutionlist = RemoveNode(resolutionlist, "ID_CAP_HD720P");
+                    resolutionlist = RemoveNode(resolutionlist, "ID_CAP_WVGA");
                 }
                 if (this.cb_WXGA.IsChecked == true)                
                 {
-                    resolutionlist = CheckNode(resolutionlist, "ID_CAP_HD720P") == true ? SetAttributeValue(resolutionlist, "ID_CAP_HD720P", true) : SetAttributeValue(resolutionlist, "ID_CAP_HD720P", false);                    
+                    resolutionlist = CheckNode(resolutionlist, "ID_CAP_WXGA") == true ? SetAttributeValue(resolutionlist, "ID_CAP_WXGA", true) : SetAttributeValue(resolutionlist, "ID_CAP_WXGA", false);                    
                 }
                 else
                 {                    
-                    resolutionlist = RemoveNode(resolutionlist, "ID_CAP_HD720P");
+                    resolutionlist = RemoveNode(resolutionlist, "ID_CAP_WXGA");
                 }
                 if (this.cb_720P.IsChecked == true)
                 {

@@ -70,17 +70,17 @@ namespace WPerAssistant.ViewsModel
             {
                 // Each element only switches a flag on, so repeated resolutions change nothing; an
                 // element without Name throws.
-                if (resolution.Attribute("Name").Value == "WVGA")
+                if (resolution.Attribute("Name").Value == "ID_RESOLUTION_WVGA")
                 {
                     this.XAPInfoItems.RESOLUTION_WVGA = true;
                 }
-                else if (resolution.Attribute("Name").Value == "WXGA")
+                else if (resolution.Attribute("Name").Value == "ID_RESOLUTION_WXGA")
                 {
                     this.XAPInfoItems.RESOLUTION_WXGA = true;
                 }
                 else
                 {
-                    // Any name other than WVGA or WXGA sets the 720p flag.
+                    // Any name other than ID_RESOLUTION_WVGA or ID_RESOLUTION_WXGA sets the 720p flag.
                     this.XAPInfoItems.RESOLUTION_HD720P = true;
                 }
             }
@@ -99,9 +99,9 @@ namespace WPerAssistant.ViewsModel
 
                 // Get the DefaultLanguage
                 List<XElement> ListStatus = xdoc.Descendants(XName.Get("DefaultLanguage")).ToList<XElement>();
-                // The language comes from the first DefaultLanguage element; with none, indexing
-                // it throws.
-                this.XAPInfoItems.DefaultLanguage = ListStatus[0].Attribute("Title") != null ? ListStatus[0].Attribute("Title").Value : "";
+                // The language code comes from the first DefaultLanguage element; with none,
+                // indexing it throws.
+                this.XAPInfoItems.DefaultLanguage = ListStatus[0].Attribute("code") != null ? ListStatus[0].Attribute("code").Value : "";
             }
         }
         #endregion
