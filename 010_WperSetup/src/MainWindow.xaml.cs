@@ -185,8 +185,19 @@ namespace WperSetup
             BtnInstall.IsEnabled = false;
             BtnCancel.IsEnabled = false;
             var installPath = GetInstallPath();
-            // The folder must exist before FileHelper creates files in it.
-            CheckInstallPath(installPath);
+            // The folder must exist before FileHelper creates files in it. A folder that cannot be
+            // made (no rights, an invalid path) is reported and the buttons come back.
+            try
+            {
+                CheckInstallPath(installPath);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, _title);
+                BtnInstall.IsEnabled = true;
+                BtnCancel.IsEnabled = true;
+                return;
+            }
             _fileHelper = new FileHelper(_fileList, installPath);
             _fileHelper.MainProcessing += MainProcess;
             _fileHelper.FileReleaseProcessing += FileReleaseProcessing;

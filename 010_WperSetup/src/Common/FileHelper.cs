@@ -84,7 +84,12 @@ namespace WperSetup.Common
                 var sr = asm.GetManifestResourceStream(val.AssemblyFileName);
                 var buffer = new byte[bufferSize];
                 // A missing resource ends the whole run here, and no completion event is raised.
-                if (sr == null) return;
+                // The file made for it is closed first.
+                if (sr == null)
+                {
+                    fs.Close();
+                    return;
+                }
                 // The cast assumes each resource is under 2 GB.
                 var fileSize = (int)sr.Length;
                 var releasedSize = 0;
