@@ -122,7 +122,7 @@ namespace PelroRia
             // and the bar reaches 100% on the fifth.
             pb_show.Maximum = list_file.Items.Count;
             pb_show.Value = 0;
-            btn_out.Content = Runtime2.StringTable.Wkl3E64K3(808);
+            btn_out.Content = Runtime2.StringTable.Get(808);
             // The list and buttons, clear included, stay disabled while the worker reads the list
             // items. They are restored by ResetAfterExport and work_RunWorkerCompleted.
             btn_out.IsEnabled = false;
@@ -156,11 +156,11 @@ namespace PelroRia
                 // ListBox items belong to the UI thread, so each path is read through Invoke.
                 // Invoke waits until the lambda has run, so it sees the current i.
                 this.Dispatcher.Invoke(new Action(() => { filePath = list_file.Items[i].ToString(); }), DispatcherPriority.Send);
-                reportText.Append(Runtime2.StringTable.Wkl3E64K3(308));
-                reportText.Append(Runtime2.StringTable.Wkl3E64K3(364));
+                reportText.Append(Runtime2.StringTable.Get(308));
+                reportText.Append(Runtime2.StringTable.Get(364));
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    reportText.Append(string.Format(Runtime2.StringTable.Wkl3E64K3(1030), Path.GetFileName(filePath)));
+                    reportText.Append(string.Format(Runtime2.StringTable.Get(1030), Path.GetFileName(filePath)));
                 }));
                 //实例计算类
                 CRC32 crc32 = new CRC32();
@@ -170,16 +170,16 @@ namespace PelroRia
                 {
                     //计算获取文件CRC32值
                     hash = crc32.GetCrc32(fs);
-                    reportText.Append(string.Format(Runtime2.StringTable.Wkl3E64K3(506), fs.Length));
-                    reportText.Append(string.Format(Runtime2.StringTable.Wkl3E64K3(542), hash));
+                    reportText.Append(string.Format(Runtime2.StringTable.Get(506), fs.Length));
+                    reportText.Append(string.Format(Runtime2.StringTable.Get(542), hash));
                     fs.Close();
                 }
                 // MD5 and SHA-1 each open the file again, so every file is read three times.
-                reportText.Append(string.Format(Runtime2.StringTable.Wkl3E64K3(578), Hash.HashFile(filePath, "MD5")));
-                reportText.Append(string.Format(Runtime2.StringTable.Wkl3E64K3(614), Hash.HashFile(filePath, "SHA1")));
-                reportText.Append(Runtime2.StringTable.Wkl3E64K3(654));
-                reportText.Append(Runtime2.StringTable.Wkl3E64K3(674));
-                reportText.Append(Runtime2.StringTable.Wkl3E64K3(698));
+                reportText.Append(string.Format(Runtime2.StringTable.Get(578), Hash.HashFile(filePath, "MD5")));
+                reportText.Append(string.Format(Runtime2.StringTable.Get(614), Hash.HashFile(filePath, "SHA1")));
+                reportText.Append(Runtime2.StringTable.Get(654));
+                reportText.Append(Runtime2.StringTable.Get(674));
+                reportText.Append(Runtime2.StringTable.Get(698));
                 // Runs after all text for file i is appended, so the bar advances once per
                 // finished file.
                 this.Dispatcher.Invoke(new Action(() => { pb_show.Value = i + 1; }));
@@ -200,7 +200,7 @@ namespace PelroRia
 
         private void ResetAfterExport()
         {
-            btn_out.Content = Runtime2.StringTable.Wkl3E64K3(928);
+            btn_out.Content = Runtime2.StringTable.Get(928);
             btn_out.IsEnabled = true;
             btn_borwser.IsEnabled = true;
             btn_null.IsEnabled = true;
@@ -222,7 +222,7 @@ namespace PelroRia
             m_Worker.DoWork -= CopyBase;
             if (e.Error != null)
             {
-                btn_out.Content = Runtime2.StringTable.Wkl3E64K3(928);
+                btn_out.Content = Runtime2.StringTable.Get(928);
                 btn_out.IsEnabled = btn_null.IsEnabled = btn_borwser.IsEnabled = true;
                 MessageBox.Show(e.Error.Message);
             }
@@ -246,7 +246,7 @@ namespace PelroRia
                 uint hash = crc32.GetCrc32(fs);
                 fileSize = string.Format("{0} Byte", fs.Length);
                 this.Dispatcher.Invoke(new Action(() => { pb_show.Value = progressValue++; }));
-                crc = string.Format(Runtime2.StringTable.Wkl3E64K3(726), hash);
+                crc = string.Format(Runtime2.StringTable.Get(726), hash);
                 this.Dispatcher.Invoke(new Action(() => { pb_show.Value = progressValue++; }));
                 fs.Close();
             }

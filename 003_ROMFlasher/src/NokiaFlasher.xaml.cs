@@ -111,7 +111,7 @@ namespace ROMFlasher
             Action action = () =>
             {
                 pb_Process.Value = FlashMessgeHandler.getProgressNum(message);
-                if (message.Contains(StringPool.Strings.p7G2Kqdek(4856)))
+                if (message.Contains(StringPool.Strings.Get(4856)))
                 {
                     _flashTime = FlashMessgeHandler.GetFlashTime(message);
                 }
@@ -167,7 +167,7 @@ namespace ROMFlasher
             time = DateTime.Now;
             pb_Process.Maximum = 100;
             btn_Flash.IsEnabled = false;
-            btn_Flash.Content = StringPool.Strings.p7G2Kqdek(906);
+            btn_Flash.Content = StringPool.Strings.Get(906);
             InitializeBgWorker(1);
             // Cleared here, so any later ShowProgress sends the reboot data without the options
             // suffix.
@@ -176,8 +176,8 @@ namespace ROMFlasher
             // State is saved before StartFlash.
             flasher.SaveState();//存储状态
             pb_border.Visibility = Visibility.Visible;
-            CoreServices.SendNotification(this, StringPool.Strings.p7G2Kqdek(918));
-            img_show.Source = new BitmapImage(new Uri(StringPool.Strings.p7G2Kqdek(936), UriKind.RelativeOrAbsolute));
+            CoreServices.SendNotification(this, StringPool.Strings.Get(918));
+            img_show.Source = new BitmapImage(new Uri(StringPool.Strings.Get(936), UriKind.RelativeOrAbsolute));
             flasher.StartFlash();
         }
 
@@ -191,15 +191,15 @@ namespace ROMFlasher
             time = DateTime.Now;
             border_show.Visibility = Visibility.Visible;
             txt_messageshow.Text = "等待数据线连接设备";
-            btn_Flash.Content = StringPool.Strings.p7G2Kqdek(992);
+            btn_Flash.Content = StringPool.Strings.Get(992);
             // Routes this worker's completion to the reboot handler rather than the flash handler.
             InitializeBgWorker(0);
 
-            var data = StringPool.Strings.p7G2Kqdek(1004);
+            var data = StringPool.Strings.Get(1004);
             // The options are appended only when non-empty.
             if (!String.IsNullOrEmpty(flasher.OptionsString))
             {
-                data = data + StringPool.Strings.p7G2Kqdek(1038) + flasher.OptionsString;
+                data = data + StringPool.Strings.Get(1038) + flasher.OptionsString;
             }
 
             btn_Flash.IsEnabled = false;
@@ -236,17 +236,17 @@ namespace ROMFlasher
             // after a successful flash) wins over _next.
             if (flasher.RBootResult != 0)
             {
-                CoreServices.SendNotification(this, string.Format(StringPool.Strings.p7G2Kqdek(1256), flasher.StrResult));
+                CoreServices.SendNotification(this, string.Format(StringPool.Strings.Get(1256), flasher.StrResult));
                 btn_Flash.IsEnabled = true;
-                btn_Flash.Content = StringPool.Strings.p7G2Kqdek(1278);
-                img_show.Source = new BitmapImage(new Uri(StringPool.Strings.p7G2Kqdek(1286), UriKind.RelativeOrAbsolute));
+                btn_Flash.Content = StringPool.Strings.Get(1278);
+                img_show.Source = new BitmapImage(new Uri(StringPool.Strings.Get(1286), UriKind.RelativeOrAbsolute));
             }
             else if (_nofallback)
             {
-                CoreServices.SendNotification(this, string.Format(StringPool.Strings.p7G2Kqdek(1186), new object[0]));
+                CoreServices.SendNotification(this, string.Format(StringPool.Strings.Get(1186), new object[0]));
                 btn_Flash.IsEnabled = false;
-                img_show.Source = new BitmapImage(new Uri(StringPool.Strings.p7G2Kqdek(1210), UriKind.RelativeOrAbsolute));
-                btn_Flash.Content = StringPool.Strings.p7G2Kqdek(1248);
+                img_show.Source = new BitmapImage(new Uri(StringPool.Strings.Get(1210), UriKind.RelativeOrAbsolute));
+                btn_Flash.Content = StringPool.Strings.Get(1248);
             }
             else if (_next)
             {
@@ -262,13 +262,13 @@ namespace ROMFlasher
             else
             {
                 btn_Flash.IsEnabled = false;
-                img_show.Source = new BitmapImage(new Uri(StringPool.Strings.p7G2Kqdek(1078), UriKind.RelativeOrAbsolute));
-                CoreServices.SendNotification(this, string.Format(StringPool.Strings.p7G2Kqdek(1116), new object[0]));
+                img_show.Source = new BitmapImage(new Uri(StringPool.Strings.Get(1078), UriKind.RelativeOrAbsolute));
+                CoreServices.SendNotification(this, string.Format(StringPool.Strings.Get(1116), new object[0]));
 
                 // Measured from ShowProgress, so this is the wait plus the reboot. Only the
                 // Minutes and Seconds parts are logged, so 1 h 2 min 5 s shows as 2 and 5.
                 var timeSpan = DateTime.Now - time;
-                Logger.Info(string.Format(StringPool.Strings.p7G2Kqdek(1140), timeSpan.Minutes, timeSpan.Seconds));
+                Logger.Info(string.Format(StringPool.Strings.Get(1140), timeSpan.Minutes, timeSpan.Seconds));
 
                 StartFlashing();
             }
@@ -303,7 +303,7 @@ namespace ROMFlasher
                 else
                 {
                     btn_Flash.Content = string.Format("刷机({0})", _flashcount);
-                    ModernDialog.ShowMessage(string.Format(StringPool.Strings.p7G2Kqdek(1544), _flashcount), "错误", MessageBoxButton.OK);
+                    ModernDialog.ShowMessage(string.Format(StringPool.Strings.Get(1544), _flashcount), "错误", MessageBoxButton.OK);
                     // StartFlashing subscribes BgWorker_FlashComplete again before the removal at
                     // the end of this handler, so exactly one subscription remains for the retry.
                     StartFlashing();
@@ -321,7 +321,7 @@ namespace ROMFlasher
                 // dialog is shown depends on it.
                 if (_flashTime != "")
                 {
-                    ModernDialog.ShowMessage(string.Format(StringPool.Strings.p7G2Kqdek(1362), _flashTime), StringPool.Strings.p7G2Kqdek(1416), MessageBoxButton.OK);
+                    ModernDialog.ShowMessage(string.Format(StringPool.Strings.Get(1362), _flashTime), StringPool.Strings.Get(1416), MessageBoxButton.OK);
                     txtRomPath.Text = "";
                     _nofallback = true;
                     btn_Flash.IsEnabled = false;

@@ -23,7 +23,7 @@ namespace Downloader
                 {
                     _title = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(408));
+                    OnPropertyChanged(StringLookup.StringTable.Get(408));
                 }
             }
         }
@@ -41,7 +41,7 @@ namespace Downloader
                 {
                     _version = value;
 
-                   OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(422));
+                   OnPropertyChanged(StringLookup.StringTable.Get(422));
                 }
             }
         }
@@ -59,7 +59,7 @@ namespace Downloader
                 {
                     _versionOS = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(440));
+                    OnPropertyChanged(StringLookup.StringTable.Get(440));
                 }
             }
         }
@@ -77,7 +77,7 @@ namespace Downloader
                 {
                     _versionDriver = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(462));
+                    OnPropertyChanged(StringLookup.StringTable.Get(462));
                 }
             }
         }
@@ -95,7 +95,7 @@ namespace Downloader
                 {
                     _introUrl = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(492));
+                    OnPropertyChanged(StringLookup.StringTable.Get(492));
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace Downloader
                 // Every Environment.NewLine in the stored text is replaced with the looked-up
                 // string on each read, and the field keeps the raw text. The field starts as "",
                 // as ClearField leaves it, so a new instance reads "".
-                return ((string)ReplaceText(_updates, GetNewLine(), StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(512)));
+                return ((string)ReplaceText(_updates, GetNewLine(), StringLookup.StringTable.Get(512)));
             }
             set
             {
@@ -119,7 +119,7 @@ namespace Downloader
                 {
                     _updates = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(536));
+                    OnPropertyChanged(StringLookup.StringTable.Get(536));
                 }
             }
         }
@@ -137,7 +137,7 @@ namespace Downloader
                 {
                     _toolAttachment = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(554));
+                    OnPropertyChanged(StringLookup.StringTable.Get(554));
                 }
             }
         }
@@ -155,7 +155,7 @@ namespace Downloader
                 {
                     _toolExe = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(586));
+                    OnPropertyChanged(StringLookup.StringTable.Get(586));
                 }
             }
         }
@@ -173,7 +173,7 @@ namespace Downloader
                 {
                     _romDownloadUrl = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(604));
+                    OnPropertyChanged(StringLookup.StringTable.Get(604));
                 }
             }
         }
@@ -191,7 +191,7 @@ namespace Downloader
                 {
                     _romPath = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(636));
+                    OnPropertyChanged(StringLookup.StringTable.Get(636));
                 }
             }
         }
@@ -209,7 +209,7 @@ namespace Downloader
                 {
                     _osTitle = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(654));
+                    OnPropertyChanged(StringLookup.StringTable.Get(654));
                 }
             }
         }
@@ -227,7 +227,7 @@ namespace Downloader
                 {
                     _osId = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(672));
+                    OnPropertyChanged(StringLookup.StringTable.Get(672));
                 }
             }
         }
@@ -240,7 +240,7 @@ namespace Downloader
         {
             // The assigned value is ignored. Setting Intro only tells bindings to read it again,
             // and the getter rebuilds the text from the current fields.
-            OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(684));
+            OnPropertyChanged(StringLookup.StringTable.Get(684));
         }
         }
 
@@ -256,7 +256,7 @@ namespace Downloader
                 {
                     _romId = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(698));
+                    OnPropertyChanged(StringLookup.StringTable.Get(698));
                 }
             }
         }
@@ -276,7 +276,7 @@ namespace Downloader
                 {
                     _createTime = value;
 
-                    OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(712));
+                    OnPropertyChanged(StringLookup.StringTable.Get(712));
                 }
             }
         }
@@ -311,14 +311,14 @@ namespace Downloader
         {
             // The format takes three arguments, {0} to {2}, in the order Title, Brand, Catalog. A
             // higher placeholder in the looked-up format throws FormatException.
-            get { return (string)FormatWithArgs(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(736), Title, Brand, Catalog); }
+            get { return (string)FormatWithArgs(StringLookup.StringTable.Get(736), Title, Brand, Catalog); }
         }
 
         public string SearchMemo
         {
             // The four values fill {0} to {3} in this order: Version, HardwareVer, VersionDriver,
             // VersionOS.
-            get { return (string)FormatWithArray(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(814), new object[]{Version,HardwareVer,VersionDriver,VersionOS}); }
+            get { return (string)FormatWithArray(StringLookup.StringTable.Get(814), new object[]{Version,HardwareVer,VersionDriver,VersionOS}); }
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace Downloader
         {
             // Title is set to a looked-up string, not "". Only the fields set here are reset.
             // Paths, ids, tool details, passwords and hashes keep their values.
-            Title = StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1100);
+            Title = StringLookup.StringTable.Get(1100);
 
             Version = "";
 
@@ -382,7 +382,7 @@ namespace Downloader
 
             // The setters above notify only for fields whose value changed. This call always
             // raises one more notification.
-            OnPropertyChanged(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1144));
+            OnPropertyChanged(StringLookup.StringTable.Get(1144));
         }
 
         /// <summary>
@@ -393,14 +393,14 @@ namespace Downloader
             StringBuilder builder = new StringBuilder();
             // Each line's format gets the value as {0} and Environment.NewLine as {1}. The line
             // break comes only where the format places {1}.
-            builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1158), Title, Environment.NewLine));
-            builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1194), CreateTime, Environment.NewLine));
-            builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1234), Version, Environment.NewLine));
-            builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1272), VersionOS, Environment.NewLine));
-            builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1312), VersionDriver, Environment.NewLine));
-            builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1352), IntroUrl, Environment.NewLine));
+            builder.Append(FormatLine(StringLookup.StringTable.Get(1158), Title, Environment.NewLine));
+            builder.Append(FormatLine(StringLookup.StringTable.Get(1194), CreateTime, Environment.NewLine));
+            builder.Append(FormatLine(StringLookup.StringTable.Get(1234), Version, Environment.NewLine));
+            builder.Append(FormatLine(StringLookup.StringTable.Get(1272), VersionOS, Environment.NewLine));
+            builder.Append(FormatLine(StringLookup.StringTable.Get(1312), VersionDriver, Environment.NewLine));
+            builder.Append(FormatLine(StringLookup.StringTable.Get(1352), IntroUrl, Environment.NewLine));
             // Updates is read through its getter, so its newlines have already been replaced.
-            builder.Append(FormatLine(StringLookup.kwB4aOblWliAmfV0HE.aawjCbaml0(1422), Updates, Environment.NewLine));
+            builder.Append(FormatLine(StringLookup.StringTable.Get(1422), Updates, Environment.NewLine));
 
             return builder.ToString();
         }
@@ -418,7 +418,7 @@ namespace Downloader
         /// <summary>
         /// ProgramBootstrap.Initialize runs on every construction, before the call that follows it.
         /// </summary>
-        public RomInfo() { InitializeStrings (); ur8DqsWI7dDLORMVc5l (this); }
+        public RomInfo() { InitializeStrings (); InitializeInstance (this); }
 
         internal static bool StringNotEqual (object left, object right) { return (string) left != (string) right; }
         internal static bool StringEqual (object left, object right) { return (string) left == (string) right; }

@@ -98,7 +98,7 @@ namespace WPerAssistant {
             }
             // The UI is switched back to the app list and locked before the busy check. The
             // completion handler is what re-enables it.
-            txt_status.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1096);
+            txt_status.Text = ProtectedStrings.StringTable.Get(1096);
             list_app.Visibility = Visibility.Visible;
             mbtn_back.Visibility = Visibility.Collapsed;
             dg_filelist.Visibility = Visibility.Collapsed;
@@ -111,7 +111,7 @@ namespace WPerAssistant {
             // so handlers never pile up on one instance.
             viewModel.loaddatabg = new BackgroundWorker();
             viewModel.loaddatabg.RunWorkerCompleted += new RunWorkerCompletedEventHandler(LoadApps_RunWorkerCompleted);
-            viewModel.runload("", KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1114));
+            viewModel.runload("", ProtectedStrings.StringTable.Get(1114));
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace WPerAssistant {
             }
             this.IsEnabled = false;
             pb_loadshow.Visibility = Visibility.Visible;
-            txt_status.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1132);
+            txt_status.Text = ProtectedStrings.StringTable.Get(1132);
             // This needs a selected row in list_app, and that row stays selected while its storage
             // is being browsed.
             viewModel.LoadingApp = (list_app.SelectedItem as WPApps).WPapp;
@@ -133,7 +133,7 @@ namespace WPerAssistant {
             }
             viewModel.loaddatabg = new BackgroundWorker();
             viewModel.loaddatabg.RunWorkerCompleted += new RunWorkerCompletedEventHandler(LoadFiles_RunWorkerCompleted);
-            viewModel.runload(txt_path.Text, KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1154));
+            viewModel.runload(txt_path.Text, ProtectedStrings.StringTable.Get(1154));
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace WPerAssistant {
         private void LoadApps_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             // The last argument is the default used when no path is configured. It is formatted
             // with the application base directory.
-            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1176), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1206), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1250), string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1278), AppDomain.CurrentDomain.BaseDirectory));
+            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(1176), ProtectedStrings.StringTable.Get(1206), ProtectedStrings.StringTable.Get(1250), string.Format(ProtectedStrings.StringTable.Get(1278), AppDomain.CurrentDomain.BaseDirectory));
             if (Directory.Exists(backupPath) && Directory.GetDirectories(backupPath).Length != 0) {
                 mbtn_restore.IsEnabled = true;
                 mbtn_Deleted.IsEnabled = true;
@@ -188,8 +188,8 @@ namespace WPerAssistant {
         /// becomes "a/b". A path with no separator is the root, and back is then disabled.
         /// </summary>
         private void mbtn_back_Click(object sender, RoutedEventArgs e) {
-            if (txt_path.Text.Contains(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1328))) {
-                txt_path.Text = txt_path.Text.Substring(0, txt_path.Text.LastIndexOf(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1334)));
+            if (txt_path.Text.Contains(ProtectedStrings.StringTable.Get(1328))) {
+                txt_path.Text = txt_path.Text.Substring(0, txt_path.Text.LastIndexOf(ProtectedStrings.StringTable.Get(1334)));
                 // An empty path after the cut means the root was reached.
                 if (string.IsNullOrEmpty(txt_path.Text)) {
                     mbtn_back.IsEnabled = false;
@@ -212,7 +212,7 @@ namespace WPerAssistant {
             this.IsEnabled = false;
             mbtn_back.Visibility = Visibility.Visible;
             pb_loadshow.Visibility = Visibility.Visible;
-            txt_status.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1340);
+            txt_status.Text = ProtectedStrings.StringTable.Get(1340);
             viewModel.LoadingApp = (list_app.SelectedItem as WPApps).WPapp;
             if (viewModel.loaddatabg.IsBusy) {
                 return;
@@ -220,7 +220,7 @@ namespace WPerAssistant {
             viewModel.loaddatabg = new BackgroundWorker();
             viewModel.loaddatabg.RunWorkerCompleted += new RunWorkerCompletedEventHandler(LoadFiles_RunWorkerCompleted);
             // An empty path asks for the root of the app's isolated storage.
-            viewModel.runload("", KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1362));
+            viewModel.runload("", ProtectedStrings.StringTable.Get(1362));
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace WPerAssistant {
         /// </summary>
         private void list_app_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             // Read before the selection check so both branches use the same configured root.
-            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1384), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1414), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1458), string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1486), AppDomain.CurrentDomain.BaseDirectory));
+            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(1384), ProtectedStrings.StringTable.Get(1414), ProtectedStrings.StringTable.Get(1458), string.Format(ProtectedStrings.StringTable.Get(1486), AppDomain.CurrentDomain.BaseDirectory));
             if (list_app.SelectedIndex == -1) {
                 grid_appdata.DataContext = null;
                 return;
@@ -260,14 +260,14 @@ namespace WPerAssistant {
             this.IsEnabled = false;
             mbtn_back.Visibility = Visibility.Visible;
             pb_loadshow.Visibility = Visibility.Visible;
-            txt_status.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1536);
+            txt_status.Text = ProtectedStrings.StringTable.Get(1536);
             viewModel.LoadingApp = (list_app.SelectedItem as WPApps).WPapp;
             if (viewModel.loaddatabg.IsBusy) {
                 return;
             }
             viewModel.loaddatabg = new BackgroundWorker();
             viewModel.loaddatabg.RunWorkerCompleted += new RunWorkerCompletedEventHandler(LoadFiles_RunWorkerCompleted);
-            viewModel.runload("", KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1558));
+            viewModel.runload("", ProtectedStrings.StringTable.Get(1558));
         }
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace WPerAssistant {
             try {
                 ((sender as Button).Tag as RemoteApplication).Launch();
             } catch (SmartDeviceException ex) {
-                ModernDialog.ShowMessage(ex.Message, KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1580), MessageBoxButton.OK);
+                ModernDialog.ShowMessage(ex.Message, ProtectedStrings.StringTable.Get(1580), MessageBoxButton.OK);
             }
         }
 
@@ -286,7 +286,7 @@ namespace WPerAssistant {
             try {
                 ((sender as Button).Tag as RemoteApplication).TerminateRunningInstances();
             } catch (SmartDeviceException ex) {
-                ModernDialog.ShowMessage(ex.Message, KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1588), MessageBoxButton.OK);
+                ModernDialog.ShowMessage(ex.Message, ProtectedStrings.StringTable.Get(1588), MessageBoxButton.OK);
             }
         }
 
@@ -304,7 +304,7 @@ namespace WPerAssistant {
                 pb_loadshow.Visibility = Visibility.Visible;
                 unityHandler.Run(productId);
             } catch (SmartDeviceException ex) {
-                ModernDialog.ShowMessage(ex.Message, KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1596), MessageBoxButton.OK);
+                ModernDialog.ShowMessage(ex.Message, ProtectedStrings.StringTable.Get(1596), MessageBoxButton.OK);
             }
         }
 
@@ -365,26 +365,26 @@ namespace WPerAssistant {
         /// string.
         /// </summary>
         private void ExportFile_Click(object sender, RoutedEventArgs e) {
-            bool askForFolder = Convert.ToBoolean(ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1604), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1634), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1678), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1706)));
+            bool askForFolder = Convert.ToBoolean(ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(1604), ProtectedStrings.StringTable.Get(1634), ProtectedStrings.StringTable.Get(1678), ProtectedStrings.StringTable.Get(1706)));
             if (askForFolder) {
                 System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
                 dialog.ShowNewFolderButton = true;
-                dialog.Description = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1720);
+                dialog.Description = ProtectedStrings.StringTable.Get(1720);
                 if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
                     return;
                 }
                 // Makes sure the picked folder ends with the separator, so exportPath can be
                 // joined directly to a file name.
-                exportPath = dialog.SelectedPath.EndsWith(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1734)) ? dialog.SelectedPath : dialog.SelectedPath + KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1740);
+                exportPath = dialog.SelectedPath.EndsWith(ProtectedStrings.StringTable.Get(1734)) ? dialog.SelectedPath : dialog.SelectedPath + ProtectedStrings.StringTable.Get(1740);
             } else {
-                exportPath = ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1746), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1776), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1820), string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1844), AppDomain.CurrentDomain.BaseDirectory));
+                exportPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(1746), ProtectedStrings.StringTable.Get(1776), ProtectedStrings.StringTable.Get(1820), string.Format(ProtectedStrings.StringTable.Get(1844), AppDomain.CurrentDomain.BaseDirectory));
             }
             WPAppFiles file = dg_filelist.Items[dg_filelist.SelectedIndex] as WPAppFiles;
             // Captured on the UI thread because the worker must not read txt_path.
             isRootPath = string.IsNullOrEmpty(txt_path.Text);
             this.IsEnabled = false;
             pb_loadshow.Visibility = Visibility.Visible;
-            txt_status.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1890);
+            txt_status.Text = ProtectedStrings.StringTable.Get(1890);
             unityHandler.BgWorker = new BackgroundWorker();
             unityHandler.BgWorker.DoWork += new DoWorkEventHandler(ExportFile_DoWork);
             unityHandler.BgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(FileTransfer_RunWorkerCompleted);
@@ -402,14 +402,14 @@ namespace WPerAssistant {
                 // At the root, a fixed prefix is removed from the stored name before the name is
                 // passed to the storage API.
                 if (isRootPath) {
-                    fileName = file.FileName.Replace(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1912), "");
+                    fileName = file.FileName.Replace(ProtectedStrings.StringTable.Get(1912), "");
                 }
                 // A read-only attribute is replaced by Archive on the entry before the copy.
                 if (file.FileAttributes.HasFlag(FileAttributes.ReadOnly)) {
                     file.FileAttributes = FileAttributes.Archive;
                 }
                 // The last argument lets an existing file at the destination be overwritten.
-                file.ISOFile.ReceiveFile(fileName, string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1918), exportPath, Path.GetFileName(fileName)), true);
+                file.ISOFile.ReceiveFile(fileName, string.Format(ProtectedStrings.StringTable.Get(1918), exportPath, Path.GetFileName(fileName)), true);
             }
             // The DoWork handler removes itself, so a reused worker would not export twice.
             unityHandler.BgWorker.DoWork -= new DoWorkEventHandler(ExportFile_DoWork);
@@ -420,24 +420,24 @@ namespace WPerAssistant {
         /// </summary>
         private void MoveFile_Click(object sender, RoutedEventArgs e) {
             this.IsEnabled = false;
-            bool askForFolder = Convert.ToBoolean(ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1936), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(1966), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2010), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2038)));
+            bool askForFolder = Convert.ToBoolean(ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(1936), ProtectedStrings.StringTable.Get(1966), ProtectedStrings.StringTable.Get(2010), ProtectedStrings.StringTable.Get(2038)));
             this.IsEnabled = true;
             if (askForFolder) {
                 System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
                 dialog.ShowNewFolderButton = true;
-                dialog.Description = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2052);
+                dialog.Description = ProtectedStrings.StringTable.Get(2052);
                 if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
                     return;
                 }
-                exportPath = dialog.SelectedPath.EndsWith(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2066)) ? dialog.SelectedPath : dialog.SelectedPath + KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2072);
+                exportPath = dialog.SelectedPath.EndsWith(ProtectedStrings.StringTable.Get(2066)) ? dialog.SelectedPath : dialog.SelectedPath + ProtectedStrings.StringTable.Get(2072);
             } else {
-                exportPath = ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2078), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2108), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2152), string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2176), AppDomain.CurrentDomain.BaseDirectory));
+                exportPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(2078), ProtectedStrings.StringTable.Get(2108), ProtectedStrings.StringTable.Get(2152), string.Format(ProtectedStrings.StringTable.Get(2176), AppDomain.CurrentDomain.BaseDirectory));
             }
             // Needs a selected row. SelectedIndex of -1 would make the indexer throw.
             WPAppFiles file = dg_filelist.Items[dg_filelist.SelectedIndex] as WPAppFiles;
             isRootPath = string.IsNullOrEmpty(txt_path.Text);
             this.IsEnabled = false;
-            txt_status.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2222);
+            txt_status.Text = ProtectedStrings.StringTable.Get(2222);
             pb_loadshow.Visibility = Visibility.Visible;
             unityHandler.BgWorker = new BackgroundWorker();
             unityHandler.BgWorker.DoWork += new DoWorkEventHandler(MoveFile_DoWork);
@@ -456,9 +456,9 @@ namespace WPerAssistant {
                 return;
             }
             if (isRootPath) {
-                fileName = file.FileName.Replace(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2244), "");
+                fileName = file.FileName.Replace(ProtectedStrings.StringTable.Get(2244), "");
             }
-            file.ISOFile.ReceiveFile(fileName, string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2250), exportPath, Path.GetFileName(fileName)), true);
+            file.ISOFile.ReceiveFile(fileName, string.Format(ProtectedStrings.StringTable.Get(2250), exportPath, Path.GetFileName(fileName)), true);
             file.ISOFile.DeleteFile(fileName);
         }
 
@@ -506,15 +506,15 @@ namespace WPerAssistant {
             if (dg_filelist.Items.Count == 0) {
                 return;
             }
-            bool? result = ModernDialog.ShowMessage(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2268), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2316), MessageBoxButton.OKCancel);
+            bool? result = ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(2268), ProtectedStrings.StringTable.Get(2316), MessageBoxButton.OKCancel);
             // The dialog result is nullable, and only OK continues.
             if (!result.Value) {
                 return;
             }
             RemoteIsolatedStorageFile store = (RemoteIsolatedStorageFile)(list_app.Items[list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
             store.DeleteDirectory(txt_path.Text);
-            if (txt_path.Text.Contains(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2324))) {
-                txt_path.Text = txt_path.Text.Substring(0, txt_path.Text.LastIndexOf(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2330)));
+            if (txt_path.Text.Contains(ProtectedStrings.StringTable.Get(2324))) {
+                txt_path.Text = txt_path.Text.Substring(0, txt_path.Text.LastIndexOf(ProtectedStrings.StringTable.Get(2330)));
                 if (string.IsNullOrEmpty(txt_path.Text)) {
                     mbtn_back.IsEnabled = false;
                 }
@@ -534,10 +534,10 @@ namespace WPerAssistant {
             RemoteIsolatedStorageFile store = (RemoteIsolatedStorageFile)(list_app.Items[list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
             dialog.Multiselect = true;
-            dialog.Title = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2336);
+            dialog.Title = ProtectedStrings.StringTable.Get(2336);
             dialog.ShowReadOnly = false;
-            dialog.Filter = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2348);
-            dialog.DefaultExt = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2380);
+            dialog.Filter = ProtectedStrings.StringTable.Get(2348);
+            dialog.DefaultExt = ProtectedStrings.StringTable.Get(2380);
             bool? result = dialog.ShowDialog();
             if (!result.Value) {
                 return;
@@ -564,8 +564,8 @@ namespace WPerAssistant {
             for (int i = 0; i < files.Length; i++) {
                 // A per-iteration copy, so each queued status lambda shows its own file name.
                 string file = files[i];
-                this.Dispatcher.BeginInvoke(new Action(() => txt_status.Text = string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(13286), Path.GetFileName(file))), new object[0]);
-                store.SendFile(file, string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2412), uploadDirectory, Path.GetFileName(file)), true);
+                this.Dispatcher.BeginInvoke(new Action(() => txt_status.Text = string.Format(ProtectedStrings.StringTable.Get(13286), Path.GetFileName(file))), new object[0]);
+                store.SendFile(file, string.Format(ProtectedStrings.StringTable.Get(2412), uploadDirectory, Path.GetFileName(file)), true);
             }
         }
 
@@ -575,19 +575,19 @@ namespace WPerAssistant {
         /// </summary>
         private void btn_CreatFolder_Click(object sender, RoutedEventArgs e) {
             if (string.IsNullOrEmpty(txt_dirName.Text)) {
-                txt_error.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2430);
+                txt_error.Text = ProtectedStrings.StringTable.Get(2430);
                 return;
             }
             RemoteIsolatedStorageFile store = (RemoteIsolatedStorageFile)(list_app.Items[list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
-            Regex invalidName = new Regex(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2452));
+            Regex invalidName = new Regex(ProtectedStrings.StringTable.Get(2452));
             if (invalidName.IsMatch(txt_dirName.Text)) {
-                txt_error.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2468);
+                txt_error.Text = ProtectedStrings.StringTable.Get(2468);
                 txt_dirName.Focus();
                 txt_dirName.SelectAll();
                 return;
             }
             try {
-                store.CreateDirectory(string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2500), txt_path.Text, txt_dirName.Text));
+                store.CreateDirectory(string.Format(ProtectedStrings.StringTable.Get(2500), txt_path.Text, txt_dirName.Text));
                 LoadFiles();
                 // The box is closed only when creation succeeded.
                 Border_Creat.Visibility = Visibility.Collapsed;
@@ -604,10 +604,10 @@ namespace WPerAssistant {
             if (!unityHandler.Isconntion()) {
                 return;
             }
-            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2518), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2548), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2592), string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2620), AppDomain.CurrentDomain.BaseDirectory));
+            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(2518), ProtectedStrings.StringTable.Get(2548), ProtectedStrings.StringTable.Get(2592), string.Format(ProtectedStrings.StringTable.Get(2620), AppDomain.CurrentDomain.BaseDirectory));
             this.IsEnabled = false;
             pb_loadshow.Visibility = Visibility.Visible;
-            txt_status.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2670);
+            txt_status.Text = ProtectedStrings.StringTable.Get(2670);
             // Subscribed per run and removed in Backup_RunWorkerCompleted, so progress text is not
             // raised twice on later runs.
             unityHandler.StatusMessage += new UnityHandler.BgWorkMessageEventHandler(UnityHandler_StatusMessage);
@@ -627,7 +627,7 @@ namespace WPerAssistant {
         /// checking the disk.
         /// </summary>
         private void Backup_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            ModernDialog.ShowMessage(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2688), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2702), MessageBoxButton.OK);
+            ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(2688), ProtectedStrings.StringTable.Get(2702), MessageBoxButton.OK);
             mbtn_restore.IsEnabled = true;
             mbtn_checkBackup.IsEnabled = true;
             mbtn_Deleted.IsEnabled = true;
@@ -648,10 +648,10 @@ namespace WPerAssistant {
             if (!unityHandler.Isconntion()) {
                 return;
             }
-            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2710), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2740), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2784), string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2812), AppDomain.CurrentDomain.BaseDirectory));
+            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(2710), ProtectedStrings.StringTable.Get(2740), ProtectedStrings.StringTable.Get(2784), string.Format(ProtectedStrings.StringTable.Get(2812), AppDomain.CurrentDomain.BaseDirectory));
             this.IsEnabled = false;
             pb_loadshow.Visibility = Visibility.Visible;
-            txt_status.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2862);
+            txt_status.Text = ProtectedStrings.StringTable.Get(2862);
             unityHandler.StatusMessage += new UnityHandler.BgWorkMessageEventHandler(UnityHandler_StatusMessage);
             unityHandler.BgWorker = new BackgroundWorker();
             unityHandler.BgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Restore_RunWorkerCompleted);
@@ -665,7 +665,7 @@ namespace WPerAssistant {
         }
 
         private void Restore_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            ModernDialog.ShowMessage(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2880), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2894), MessageBoxButton.OK);
+            ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(2880), ProtectedStrings.StringTable.Get(2894), MessageBoxButton.OK);
             this.IsEnabled = true;
             pb_loadshow.Visibility = Visibility.Collapsed;
             unityHandler.StatusMessage -= new UnityHandler.BgWorkMessageEventHandler(UnityHandler_StatusMessage);
@@ -680,23 +680,23 @@ namespace WPerAssistant {
         /// buttons are disabled.
         /// </summary>
         private void mbtn_Deleted_Click(object sender, RoutedEventArgs e) {
-            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2902), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2932), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(2976), string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3004), AppDomain.CurrentDomain.BaseDirectory));
+            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(2902), ProtectedStrings.StringTable.Get(2932), ProtectedStrings.StringTable.Get(2976), string.Format(ProtectedStrings.StringTable.Get(3004), AppDomain.CurrentDomain.BaseDirectory));
             if (list_app.SelectedIndex == -1) {
-                bool? confirmAll = ModernDialog.ShowMessage(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3150), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3198), MessageBoxButton.OKCancel);
+                bool? confirmAll = ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(3150), ProtectedStrings.StringTable.Get(3198), MessageBoxButton.OKCancel);
                 if (!confirmAll.Value) {
                     return;
                 }
                 unityHandler.RunDeleteBackupDate(backupPath);
-                ModernDialog.ShowMessage(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3206), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3230), MessageBoxButton.OK);
+                ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(3206), ProtectedStrings.StringTable.Get(3230), MessageBoxButton.OK);
             } else {
-                bool? confirm = ModernDialog.ShowMessage(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3054), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3102), MessageBoxButton.OKCancel);
+                bool? confirm = ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(3054), ProtectedStrings.StringTable.Get(3102), MessageBoxButton.OKCancel);
                 if (!confirm.Value) {
                     return;
                 }
                 Guid appGuid = (list_app.SelectedItem as WPApps).Guid;
                 unityHandler.RunDeleteBackupDate(Path.Combine(backupPath, appGuid.ToString()));
                 Guid deletedGuid = (list_app.SelectedItem as WPApps).Guid;
-                ModernDialog.ShowMessage(string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3110), deletedGuid.ToString()), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3142), MessageBoxButton.OK);
+                ModernDialog.ShowMessage(string.Format(ProtectedStrings.StringTable.Get(3110), deletedGuid.ToString()), ProtectedStrings.StringTable.Get(3142), MessageBoxButton.OK);
             }
             mbtn_restore.IsEnabled = false;
             mbtn_Deleted.IsEnabled = false;
@@ -708,10 +708,10 @@ namespace WPerAssistant {
         /// folder shows a message instead.
         /// </summary>
         private void mbtn_checkBackup_Click(object sender, RoutedEventArgs e) {
-            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3238), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3268), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3312), string.Format(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3340), AppDomain.CurrentDomain.BaseDirectory));
+            string backupPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(3238), ProtectedStrings.StringTable.Get(3268), ProtectedStrings.StringTable.Get(3312), string.Format(ProtectedStrings.StringTable.Get(3340), AppDomain.CurrentDomain.BaseDirectory));
             if (list_app.SelectedIndex == -1) {
                 if (!Directory.Exists(backupPath)) {
-                    ModernDialog.ShowMessage(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3418), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3438), MessageBoxButton.OK);
+                    ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(3418), ProtectedStrings.StringTable.Get(3438), MessageBoxButton.OK);
                     mbtn_checkBackup.IsEnabled = false;
                     return;
                 }
@@ -720,7 +720,7 @@ namespace WPerAssistant {
             } else {
                 string appBackupPath = Path.Combine(backupPath, (list_app.SelectedItem as WPApps).Guid.ToString());
                 if (!Directory.Exists(appBackupPath)) {
-                    ModernDialog.ShowMessage(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3390), KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(3410), MessageBoxButton.OK);
+                    ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(3390), ProtectedStrings.StringTable.Get(3410), MessageBoxButton.OK);
                     return;
                 }
                 Process.Start(appBackupPath);

@@ -116,7 +116,7 @@ namespace WPerAssistant
 
         private void download_Click(object sender, RoutedEventArgs e)
         {
-            GoToState(L.u8720qL6KcJ(180), true);
+            GoToState(ProtectedStrings.StringTable.Get(180), true);
          }//eof
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace WPerAssistant
         /// </summary>
         private void btn_conn_Click(object sender, RoutedEventArgs e)
         {
-            GoToState(L.u8720qL6KcJ(210), true);
+            GoToState(ProtectedStrings.StringTable.Get(210), true);
 
             this.btn_conn.IsEnabled = false;
 
@@ -179,7 +179,7 @@ namespace WPerAssistant
                     // Re-enables the button that was disabled when the attempt started, so the
                     // user can try again after an error.
                     this.btn_conn.IsEnabled = true;
-                    GoToState(L.u8720qL6KcJ(240), true);
+                    GoToState(ProtectedStrings.StringTable.Get(240), true);
                     this.txt_errorMessage.Text = ex.Message;
                 });
             }
@@ -201,17 +201,17 @@ namespace WPerAssistant
             {
                 this.Dispatcher.Invoke((Action)delegate
                 {
-                    this.txt_connstatus.Text = L.u8720qL6KcJ(270);
+                    this.txt_connstatus.Text = ProtectedStrings.StringTable.Get(270);
                 });
-                file = System.AppDomain.CurrentDomain.BaseDirectory + L.u8720qL6KcJ(300);
+                file = System.AppDomain.CurrentDomain.BaseDirectory + ProtectedStrings.StringTable.Get(300);
             }
             else
             {
                 this.Dispatcher.Invoke((Action)delegate
                 {
-                    this.txt_connstatus.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(6634);
+                    this.txt_connstatus.Text = ProtectedStrings.StringTable.Get(6634);
                 });
-                file = System.AppDomain.CurrentDomain.BaseDirectory + KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(6360);
+                file = System.AppDomain.CurrentDomain.BaseDirectory + ProtectedStrings.StringTable.Get(6360);
             }
 
             process = new Process();
@@ -228,8 +228,8 @@ namespace WPerAssistant
             {
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, (Action)delegate
                 {
-                    GoToState(KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(6678), true);
-                    this.txt_errorMessage.Text = KbTwmS7dK1KnYOgvcj.cbSovMAaScgANqVNIx.L5u5qjex87(6708);
+                    GoToState(ProtectedStrings.StringTable.Get(6678), true);
+                    this.txt_errorMessage.Text = ProtectedStrings.StringTable.Get(6708);
                 });
             }
         }
@@ -246,7 +246,7 @@ namespace WPerAssistant
                 process = explorers[i];
                 // The process name is lowered before comparing, so the match ignores case. Every
                 // running process with that name is killed.
-                if (process.ProcessName.ToLower() == L.u8720qL6KcJ(350))
+                if (process.ProcessName.ToLower() == ProtectedStrings.StringTable.Get(350))
                 {
                     process.Kill();
                 }

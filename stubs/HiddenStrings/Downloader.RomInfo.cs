@@ -4,6 +4,6 @@ namespace Downloader
 {
     public partial class RomInfo
     {
-        static partial void ur8DqsWI7dDLORMVc5l(object target);
+        static partial void InitializeInstance(object target);
     }
 }

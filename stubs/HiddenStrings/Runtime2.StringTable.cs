@@ -4,7 +4,7 @@ namespace Runtime2
 {
     internal static class StringTable
     {
-        internal static string Wkl3E64K3(int index)
+        internal static string Get(int index)
         {
             return "#" + index;
         }

@@ -4,7 +4,7 @@ namespace StringPool
 {
     internal static class Strings
     {
-        internal static string p7G2Kqdek(int index)
+        internal static string Get(int index)
         {
             return "#" + index;
         }
