@@ -250,9 +250,9 @@ namespace PelroRia
                 this.Dispatcher.Invoke(new Action(() => { pb_show.Value = progressValue++; }));
                 fs.Close();
             }
-            var md5 = (string) Hash.HashFile(FilePath, "MD5");
+            var md5 = Hash.HashFile(FilePath, "MD5");
             this.Dispatcher.Invoke(new Action(() => { pb_show.Value = progressValue++; }));
-            var sha1 = (string) Hash.HashFile(FilePath, "SHA1");
+            var sha1 = Hash.HashFile(FilePath, "SHA1");
             this.Dispatcher.Invoke(new Action(() => { pb_show.Value = progressValue++; }));
             // The results and the re-enabled controls are applied together in one queued call.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>

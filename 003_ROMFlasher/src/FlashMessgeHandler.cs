@@ -1,10 +1,8 @@
 using System;
-using System.Runtime.CompilerServices;
 namespace ROMFlasher
 {
 	public static class FlashMessgeHandler
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string ConvertMessage(string message)
 		{
 			// Checks run in this order and the first match wins.
@@ -39,7 +37,6 @@ namespace ROMFlasher
 			return message;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static double getProgressNum(string message)
 		{
 			if (message.Contains("partition: ["))
@@ -52,7 +49,6 @@ namespace ROMFlasher
 			return 0.0;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string GetFlashTime(string message)
 		{
 			if (message.Contains("Finish cmd. Time Use ["))

@@ -101,9 +101,8 @@ namespace ROMFlasher
             return CoreServices.MakeServicesResult(true, "载入成功", new SerializableDictionary<string, string>());
         }
 
-        private void OnDllProgressStatus(string strValue)
+        private void OnDllProgressStatus(string message)
         {
-            string message = strValue;
             Logger.Info(message);//写入日志
 
             // Progress controls and _flashTime are only touched through the dispatcher, and Invoke

@@ -233,7 +233,7 @@ namespace Downloader
                     }
                 ));
                 // Navigation happens right away, before the queued installer call runs.
-                var frm=NavigationHelper.FindFrame(null, this) as ModernFrame;
+                var frm=NavigationHelper.FindFrame(null, this);
                 frm.Source = new Uri("/RomDownloader;component/Pages/Final.xaml", UriKind.RelativeOrAbsolute);
             }
         }

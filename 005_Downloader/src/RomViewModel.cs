@@ -334,7 +334,7 @@ namespace Downloader
 				}
 				// Empty records are dropped, but fields below keep empty entries so every value
 				// stays at its fixed position.
-				string[] records = ((Dictionary<string, string>)source)[this.resultKey].Split(new string[]
+				string[] records = source[this.resultKey].Split(new string[]
 				{
 					StringLookup.StringTable.Get(2224)
 				}, StringSplitOptions.RemoveEmptyEntries);
@@ -405,7 +405,7 @@ namespace Downloader
 				return;
 			}
 			// Shows the server's message text when the check fails.
-			ModernDialog.ShowMessage(((Dictionary<string, string>)source)[StringLookup.StringTable.Get(2242)], StringLookup.StringTable.Get(2260), MessageBoxButton.OK);
+			ModernDialog.ShowMessage(source[StringLookup.StringTable.Get(2242)], StringLookup.StringTable.Get(2260), MessageBoxButton.OK);
 		}
 
 		private void ProcessFilterResult(SerializableDictionary<string, string> source)
@@ -455,7 +455,7 @@ namespace Downloader
 				{
 					return;
 				}
-				string[] records = ((Dictionary<string, string>)source)[this.resultKey].Split(new string[]
+				string[] records = source[this.resultKey].Split(new string[]
 				{
 					StringLookup.StringTable.Get(2358)
 				}, StringSplitOptions.RemoveEmptyEntries);
@@ -476,22 +476,22 @@ namespace Downloader
 				}
 				return;
 			}
-			ModernDialog.ShowMessage(((Dictionary<string, string>)source)[StringLookup.StringTable.Get(2376)], StringLookup.StringTable.Get(2394), MessageBoxButton.OK);
+			ModernDialog.ShowMessage(source[StringLookup.StringTable.Get(2376)], StringLookup.StringTable.Get(2394), MessageBoxButton.OK);
 		}
 
 		private bool IsSuccessful(SerializableDictionary<string, string> result)
 		{
 			// Throws if the status entry is missing or is not "true"/"false".
-			bool flag = bool.Parse(((Dictionary<string, string>)result)[StringLookup.StringTable.Get(2402)]);
+			bool flag = bool.Parse(result[StringLookup.StringTable.Get(2402)]);
 			// A successful response containing this entry replaces resultKey, which redirects the
 			// handlers' key matching.
-			if (flag && ((Dictionary<string, string>)result).Keys.Contains(StringLookup.StringTable.Get(2420)))
+			if (flag && result.Keys.Contains(StringLookup.StringTable.Get(2420)))
 			{
 				this.resultKey = StringLookup.StringTable.Get(2436);
 			}
 			// With no pending key, a true status alone counts as success; otherwise the response
 			// must also contain the key.
-			return flag && (this.resultKey == null || ((Dictionary<string, string>)result).Keys.Contains(this.resultKey));
+			return flag && (this.resultKey == null || result.Keys.Contains(this.resultKey));
 		}
 
 		private void OnServerReturned(object sender, ServerFunctionReturnedEventArgs e)

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using FirstFloor.ModernUI.Windows.Controls;
 using FirstFloor.ModernUI.Windows.Navigation;
@@ -43,36 +41,31 @@ namespace Downloader
 
         public DownloadViewModel ViewModel
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Created on first access. The constructor reads this property to set DataContext,
                 // so the instance already exists when the control is built.
-                DownloadViewModel viewModel = _viewModel;
-                if (viewModel == null)
+                if (_viewModel == null)
                 {
-                    viewModel = (_viewModel = new DownloadViewModel());
+                    _viewModel = new DownloadViewModel();
                 }
-                return viewModel;
+                return _viewModel;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Downloader()
         {
             _taskLock = new object();
             InitializeComponent();
-            ((FrameworkElement)this).DataContext = ViewModel;
+            DataContext = ViewModel;
         }
 
         public ICore CoreServices
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _coreServices;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _coreServices = value;
@@ -81,12 +74,10 @@ namespace Downloader
 
         public IConfigurationManager ConfigurationManager
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _configurationManager;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _configurationManager = value;
@@ -95,28 +86,24 @@ namespace Downloader
 
         public log4net.ILog Logger
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _logger;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 _logger = value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Start()
         {
-            ((IConfigurationManager)ConfigurationManager).ConfigurationChanged += (ConfigurationChangedHandler)OnConfigurationChanged;
+            ConfigurationManager.ConfigurationChanged += OnConfigurationChanged;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void End()
         {
-            ((IConfigurationManager)ConfigurationManager).ConfigurationChanged -= (ConfigurationChangedHandler)OnConfigurationChanged;
+            ConfigurationManager.ConfigurationChanged -= OnConfigurationChanged;
 
             // Stops every task in the list, whatever its status.
             foreach (DownloadTask current in ViewModel.Tasks)
@@ -125,12 +112,10 @@ namespace Downloader
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnConfigurationChanged(object sender, ConfigurationChangedEventArgs e)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SerializableDictionary<string, string> AddDownloadTask(string urls, string callbackTitle, string callbackServiceName, string callbackFunctionName, string callbackArgs, string romID)
         {
             // urls must hold at least one non-empty entry. Empty segments are dropped, so an empty
@@ -139,12 +124,12 @@ namespace Downloader
             List<string> source = urls.Split(new string[1]
             {"|"}, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
             // With no download folder chosen on the settings page, the path is the empty string.
-            DownloadTask task = new DownloadTask(source, (System.Net.WebProxy)null, ((IConfigurationManager)ConfigurationManager).GetPluginConfiguration<string>("DownloadConfig", "DownloadFolder", "DownPath", ""), false, romID);
+            DownloadTask task = new DownloadTask(source, null, ConfigurationManager.GetPluginConfiguration<string>("DownloadConfig", "DownloadFolder", "DownPath", ""), false, romID);
             task.RomID = romID;
             // The first URL doubles as the display file name until the task changes it.
             task.FileName = source[0];
             task.Logger = Logger;
-            task.HashChecker = ((ICore)CoreServices).HashCheck;
+            task.HashChecker = CoreServices.HashCheck;
             task.DownloadTaskFinished += new EventHandler<DownloadTaskFinishedEventArgs>(OnDownloadTaskFinished);
             task.CallbackTitle = callbackTitle;
             task.CallbackServiceName = callbackServiceName;
@@ -152,10 +137,9 @@ namespace Downloader
             task.CallbackArgs = callbackArgs;
             ViewModel.Tasks.Add(task);
             StartNextTask();
-            return ((ICore)CoreServices).MakeServicesResult(true, "Download task added", (Dictionary<string, string>)new SerializableDictionary<string, string>());
+            return CoreServices.MakeServicesResult(true, "Download task added", new SerializableDictionary<string, string>());
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SerializableDictionary<string, string> AddPrivateDownloadTask(string urls, string downloadPath)
         {
             // This uses a multi-character separator instead of "|", so a '|' inside a URL stays
@@ -164,23 +148,22 @@ namespace Downloader
             {"@#~#@"}, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
             // Private tasks carry no callback fields and an empty RomID, so the info button stays
             // hidden for them.
-            DownloadTask task = new DownloadTask(source, (System.Net.WebProxy)null, downloadPath, false, "");
+            DownloadTask task = new DownloadTask(source, null, downloadPath, false, "");
             task.FileName = source[0];
             task.Logger = Logger;
-            task.HashChecker = ((ICore)CoreServices).HashCheck;
+            task.HashChecker = CoreServices.HashCheck;
             task.DownloadTaskFinished += new EventHandler<DownloadTaskFinishedEventArgs>(OnDownloadTaskFinished);
             ViewModel.Tasks.Add(task);
             StartNextTask();
-            return ((ICore)CoreServices).MakeServicesResult(true, "Download task added", (Dictionary<string, string>)new SerializableDictionary<string, string>());
+            return CoreServices.MakeServicesResult(true, "Download task added", new SerializableDictionary<string, string>());
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void StartNextTask()
         {
             // lockWasTaken is set only once Monitor.Enter has acquired the lock, so the finally
             // block never releases a lock it does not hold, even if Enter throws.
             bool lockWasTaken = false;
-            object obj = (object)_taskLock;
+            object obj = _taskLock;
             try
             {
                 Monitor.Enter(obj, ref lockWasTaken);
@@ -194,7 +177,7 @@ namespace Downloader
                     // Only the first task in list order whose Status text equals this literal is
                     // started, so each call starts at most one download and list order is queue
                     // order.
-                    if ((string)current.Status == "暂停中")
+                    if (current.Status == "暂停中")
                     {
                         current.StartDownload();
                         return;
@@ -208,7 +191,6 @@ namespace Downloader
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnDownloadTaskFinished(object sender, DownloadTaskFinishedEventArgs e)
         {
             // This runs before the finished task is removed from Tasks, so IsActiveTask must
@@ -219,9 +201,9 @@ namespace Downloader
             Logger.Info("finished task filename : " + currentTask.FileName + " count : " + currentTask.FileCount + ProcessMemoryHelper.DecryptString(1270));
             // The six parameters are positional: title, service, function, args, file names, then
             // RomID. The receiving function depends on this order.
-            Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Delegate)new Action(() =>
+            Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
             {
-                ((ICore)CoreServices).GetPluginResult(ProcessMemoryHelper.DecryptString(4932), new ServiceArg()
+                CoreServices.GetPluginResult(ProcessMemoryHelper.DecryptString(4932), new ServiceArg()
                 {
                     FunctionName = ProcessMemoryHelper.DecryptString(4984),
                     Parameters = new string[6]
@@ -237,78 +219,74 @@ namespace Downloader
             }));
             Logger.Info(ProcessMemoryHelper.DecryptString(1286) + currentTask.FileName + ProcessMemoryHelper.DecryptString(1336) + currentTask.FileCount + ProcessMemoryHelper.DecryptString(1344));
             ViewModel.Tasks.Remove(currentTask);
-            ((ICore)CoreServices).SendNotification((IPlugin)this, "TaskList.DownloadFinished");
+            CoreServices.SendNotification(this, "TaskList.DownloadFinished");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BtnStart_Click(object sender, RoutedEventArgs e)
         {
-            if (((Selector)LstDownloadTasks).SelectedItem == null)
+            if (LstDownloadTasks.SelectedItem == null)
                 return;
-            DownloadTask task = (DownloadTask)((Selector)LstDownloadTasks).SelectedItem;
+            DownloadTask task = (DownloadTask)LstDownloadTasks.SelectedItem;
             task.Resume();
-            ((UIElement)btnStart).IsEnabled = false;
-            ((UIElement)btnPause).IsEnabled = true;
+            btnStart.IsEnabled = false;
+            btnPause.IsEnabled = true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BtnPause_Click(object sender, RoutedEventArgs e)
         {
-            if (((Selector)LstDownloadTasks).SelectedItem == null)
+            if (LstDownloadTasks.SelectedItem == null)
                 return;
-            DownloadTask task = (DownloadTask)((Selector)LstDownloadTasks).SelectedItem;
+            DownloadTask task = (DownloadTask)LstDownloadTasks.SelectedItem;
             task.Pause();
-            ((UIElement)btnStart).IsEnabled = true;
-            ((UIElement)btnPause).IsEnabled = false;
+            btnStart.IsEnabled = true;
+            btnPause.IsEnabled = false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LstDownloadTasks_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (((Selector)LstDownloadTasks).SelectedItem == null)
+            if (LstDownloadTasks.SelectedItem == null)
                 return;
-            DownloadTask task = (DownloadTask)((Selector)LstDownloadTasks).SelectedItem;
+            DownloadTask task = (DownloadTask)LstDownloadTasks.SelectedItem;
             // Pausing is a transition state, so both buttons are disabled until the task settles
             // into Paused or Downloading. Any other status also disables both.
             switch (task.GetStatus())
             {
                 case DownLoadHelper.DownloadStatus.Downloading:
-                    ((UIElement)btnStart).IsEnabled = false;
-                    ((UIElement)btnPause).IsEnabled = true;
+                    btnStart.IsEnabled = false;
+                    btnPause.IsEnabled = true;
                     break;
                 case DownLoadHelper.DownloadStatus.Pausing:
-                    ((UIElement)btnStart).IsEnabled = false;
-                    ((UIElement)btnPause).IsEnabled = false;
+                    btnStart.IsEnabled = false;
+                    btnPause.IsEnabled = false;
                     break;
                 case DownLoadHelper.DownloadStatus.Paused:
-                    ((UIElement)btnStart).IsEnabled = true;
-                    ((UIElement)btnPause).IsEnabled = false;
+                    btnStart.IsEnabled = true;
+                    btnPause.IsEnabled = false;
                     break;
                 default:
-                    ((UIElement)btnStart).IsEnabled = false;
-                    ((UIElement)btnPause).IsEnabled = false;
+                    btnStart.IsEnabled = false;
+                    btnPause.IsEnabled = false;
                     break;
             }
-            ((UIElement)btnShowInfo).Visibility = task.RomID != "" ? Visibility.Visible : Visibility.Collapsed;
+            btnShowInfo.Visibility = task.RomID != "" ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BtnRun_Click(object sender, RoutedEventArgs e)
         {
-            if (((Selector)LstDownloadTasks).SelectedItem == null)
+            if (LstDownloadTasks.SelectedItem == null)
                 return;
-            DownloadTask task = (DownloadTask)((Selector)LstDownloadTasks).SelectedItem;
+            DownloadTask task = (DownloadTask)LstDownloadTasks.SelectedItem;
             // Tasks without a callback title have nothing to run, so the button does nothing for
             // them.
             if (task.CallbackTitle != "")
             {
                 // BeginInvoke queues the call, so it runs after this handler returns, after
                 // frame.Source has already been set below.
-                Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Delegate)new Action(() =>
+                Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
                 {
-                    ((ICore)CoreServices).GetPluginResult((string)task.CallbackServiceName, new ServiceArg()
+                    CoreServices.GetPluginResult(task.CallbackServiceName, new ServiceArg()
                     {
-                        FunctionName = (string)task.CallbackFunctionName,
+                        FunctionName = task.CallbackFunctionName,
                         Parameters = new string[2]
                         {
                             task.CallbackArgs,
@@ -316,37 +294,35 @@ namespace Downloader
                         }
                     });
                 }));
-                ModernFrame frame = (ModernFrame)NavigationHelper.FindFrame((string)null, (FrameworkElement)this);
+                ModernFrame frame = NavigationHelper.FindFrame(null, this);
                 // CallbackServiceName is used both as the service to call and as the navigation
                 // URI, so it must parse as a relative or absolute Uri.
-                frame.Source = new Uri((string)(task.CallbackServiceName), UriKind.RelativeOrAbsolute);
+                frame.Source = new Uri(task.CallbackServiceName, UriKind.RelativeOrAbsolute);
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BtnShowInfo_Click(object sender, RoutedEventArgs e)
         {
-            if (((Selector)LstDownloadTasks).SelectedItem == null)
+            if (LstDownloadTasks.SelectedItem == null)
                 return;
-            DownloadTask task = (DownloadTask)((Selector)LstDownloadTasks).SelectedItem;
+            DownloadTask task = (DownloadTask)LstDownloadTasks.SelectedItem;
             if (task.RomID != "")
             {
                 // The catalog lookup runs after navigation to the info page has been requested,
                 // because BeginInvoke defers it until this handler returns.
-                Dispatcher.BeginInvoke(DispatcherPriority.DataBind, (Delegate)new Action(() =>
+                Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
                 {
-                    ((ICore)CoreServices).GetPluginResult((string)"Catalog.GameCatalog", new ServiceArg()
+                    CoreServices.GetPluginResult("Catalog.GameCatalog", new ServiceArg()
                     {
-                        FunctionName = (string)"GetRomDetail",
-                        Parameters = new string[1]{ (string)task.RomID }
+                        FunctionName = "GetRomDetail",
+                        Parameters = new string[1]{ task.RomID }
                     });
                 }));
-                ModernFrame frame = (ModernFrame)NavigationHelper.FindFrame((string)null, (FrameworkElement)this);
+                ModernFrame frame = NavigationHelper.FindFrame(null, this);
                 frame.Source = new Uri("/DownloadingTaskInfo.xaml", UriKind.RelativeOrAbsolute);
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsActiveTask(DownloadTask task)
         {
             // Completed, Canceled and Waiting tasks never count as active. Any other status counts
@@ -355,7 +331,7 @@ namespace Downloader
                 || task.GetStatus() == DownLoadHelper.DownloadStatus.Canceled
                 || task.GetStatus() == DownLoadHelper.DownloadStatus.Waiting)
                 return false;
-            return (string)task.Status != ProcessMemoryHelper.DecryptString(1542);
+            return task.Status != ProcessMemoryHelper.DecryptString(1542);
         }
         
     }

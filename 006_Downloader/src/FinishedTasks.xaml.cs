@@ -211,14 +211,9 @@ namespace Downloader
 					// queued service call runs.
 					this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() =>
 						{
-							var coreServices = this.CoreServices;
-							var functionName = task.CallbackServiceName;
-
-							var serviceArg = new ServiceArg() { FunctionName = task.CallbackFunctionName, Parameters = new[] { task.CallbackArgs, task.FileNames } };
-
-							coreServices.GetPluginResult(functionName, serviceArg);
+							CoreServices.GetPluginResult(task.CallbackServiceName, new ServiceArg() { FunctionName = task.CallbackFunctionName, Parameters = new[] { task.CallbackArgs, task.FileNames } });
 						}));
-					var frame = (FirstFloor.ModernUI.Windows.Controls.ModernFrame)FirstFloor.ModernUI.Windows.Navigation.NavigationHelper.FindFrame(null, this);
+					var frame = FirstFloor.ModernUI.Windows.Navigation.NavigationHelper.FindFrame(null, this);
 					frame.Source = new Uri(task.CallbackServiceName, UriKind.RelativeOrAbsolute);
 				}
 			}
@@ -233,13 +228,9 @@ namespace Downloader
 				{
 					this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() =>
 						{
-							var coreServices = this.CoreServices;
-
-							var serviceArg = new ServiceArg() { FunctionName = "ShowRomInfo", Parameters = new[] { task.RomID } };
-
-							coreServices.GetPluginResult("RomDownload", serviceArg);
+							CoreServices.GetPluginResult("RomDownload", new ServiceArg() { FunctionName = "ShowRomInfo", Parameters = new[] { task.RomID } });
 						}));
-					var frame = (FirstFloor.ModernUI.Windows.Controls.ModernFrame)FirstFloor.ModernUI.Windows.Navigation.NavigationHelper.FindFrame(null, this);
+					var frame = FirstFloor.ModernUI.Windows.Navigation.NavigationHelper.FindFrame(null, this);
 					// RomDownload shows the ROM's info, so the frame goes to that plug-in.
 					frame.Source = new Uri("RomDownload", UriKind.RelativeOrAbsolute);
 				}

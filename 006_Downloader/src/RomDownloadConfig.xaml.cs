@@ -64,7 +64,7 @@ namespace Downloader
             // A trailing backslash is ensured: "D:\Roms" is stored as "D:\Roms\", while "D:\" is
             // kept as is.
             txtDownloadPath.Text = fldrDlg.SelectedPath.EndsWith("\\") ? fldrDlg.SelectedPath : fldrDlg.SelectedPath + "\\";
-            ConfigurationManager.SetPluginConfiguration("DownloadConfig", "DownloadFolder", "DownPath", (string)txtDownloadPath.Text);
+            ConfigurationManager.SetPluginConfiguration("DownloadConfig", "DownloadFolder", "DownPath", txtDownloadPath.Text);
         }
 
         private void ConfigurationManager_SaveDownloadPathChanged(object sender, ConfigurationChangedEventArgs e)

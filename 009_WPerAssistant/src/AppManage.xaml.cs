@@ -511,7 +511,7 @@ namespace WPerAssistant {
             if (!result.Value) {
                 return;
             }
-            RemoteIsolatedStorageFile store = (RemoteIsolatedStorageFile)(list_app.Items[list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
+            RemoteIsolatedStorageFile store = (list_app.Items[list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
             store.DeleteDirectory(txt_path.Text);
             if (txt_path.Text.Contains(ProtectedStrings.StringTable.Get(2324))) {
                 txt_path.Text = txt_path.Text.Substring(0, txt_path.Text.LastIndexOf(ProtectedStrings.StringTable.Get(2330)));
@@ -531,7 +531,7 @@ namespace WPerAssistant {
             if (list_app.SelectedIndex == -1) {
                 return;
             }
-            RemoteIsolatedStorageFile store = (RemoteIsolatedStorageFile)(list_app.Items[list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
+            RemoteIsolatedStorageFile store = (list_app.Items[list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
             Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
             dialog.Multiselect = true;
             dialog.Title = ProtectedStrings.StringTable.Get(2336);
@@ -578,7 +578,7 @@ namespace WPerAssistant {
                 txt_error.Text = ProtectedStrings.StringTable.Get(2430);
                 return;
             }
-            RemoteIsolatedStorageFile store = (RemoteIsolatedStorageFile)(list_app.Items[list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
+            RemoteIsolatedStorageFile store = (list_app.Items[list_app.SelectedIndex] as WPApps).WPapp.GetIsolatedStore();
             Regex invalidName = new Regex(ProtectedStrings.StringTable.Get(2452));
             if (invalidName.IsMatch(txt_dirName.Text)) {
                 txt_error.Text = ProtectedStrings.StringTable.Get(2468);

@@ -110,7 +110,7 @@ namespace WPerAssistant
             Dispatcher.BeginInvoke((Action)delegate
             {
                 this.IsPending = false;
-                VisualStateManager.GoToElementState((FrameworkElement)LayoutRoot, stateName, useTransition);
+                VisualStateManager.GoToElementState(LayoutRoot, stateName, useTransition);
             });
         }//eof
 

@@ -28,16 +28,14 @@ namespace WPerAssistant
             // also contains "IsolatedStore\", the first 25 characters (the length of that prefix)
             // are dropped, so "%FOLDERID_APPID_ISOROOT%\IsolatedStore\a.txt" becomes
             // "IsolatedStore\a.txt".
-            string sel = path;
-
-            if (sel.Contains("IsolatedStore\\"))
+            if (path.Contains(IsolatedStoreFolder))
             {
-                return sel.Substring(isoRootFolderLength);
+                return path.Substring(isoRootFolderLength);
             }
 
             // Otherwise the cut starts after the prefix, so "%FOLDERID_APPID_ISOROOT%\Shared\Media"
             // becomes "Shared\Media".
-            return sel.Substring(sel.IndexOf(IsoRootFolder) + isoRootFolderLength);
+            return path.Substring(path.IndexOf(IsoRootFolder) + isoRootFolderLength);
         }
 
         /// <summary>
@@ -192,7 +190,7 @@ namespace WPerAssistant
         /// <summary>
         /// Built once per process with the current UI culture's LCID.
         /// </summary>
-        private static readonly DatastoreManager datastoreManager = new DatastoreManager((int)System.Globalization.CultureInfo.CurrentUICulture.LCID);
+        private static readonly DatastoreManager datastoreManager = new DatastoreManager(System.Globalization.CultureInfo.CurrentUICulture.LCID);
 
         public BackgroundWorker BgWorker;
 
@@ -227,17 +225,17 @@ namespace WPerAssistant
                     // Update keeps the existing install. The app is fetched again afterwards so
                     // that SetAppInfo works on the updated instance.
                     device.GetApplication(xap.Guid).UpdateApplication(xap.Genre, "", xap.FileName);
-                    RemoteApplication remoteapp = (RemoteApplication)device.GetApplication(xap.Guid);
+                    RemoteApplication remoteapp = device.GetApplication(xap.Guid);
                     this.SetAppInfo(remoteapp,
-                     (string)xap.IconPath, (string)xap.XMLPath);
+                     xap.IconPath, xap.XMLPath);
                 }
                 else
                 {
                     RemoteApplication remwwoteapp = device.InstallApplication(xap.Guid, xap.Guid, xap.Genre, "", xap.FileName);
                     SetAppInfo(remwwoteapp,
-                     (string)xap.IconPath, (string)xap.XMLPath);
+                     xap.IconPath, xap.XMLPath);
                 }
-                xap.Status = ((string)"Installed");
+                xap.Status = "Installed";
                 // e.Result carries the user-facing message to the worker's RunWorkerCompleted
                 // handler.
                 e.Result = string.Format("{0} is installed successfully", xap.Name);
@@ -246,10 +244,10 @@ namespace WPerAssistant
             }
             catch (Exception ex)
             {
-                xap.Status = ((string)"Failed");
+                xap.Status = "Failed";
                 // Any failure, including a null argument, ends as a "Failed" status instead of
                 // escaping the worker.
-                e.Result = string.Format("ERROR:{0} {1}", ((string)xap.Name), ex.Message);
+                e.Result = string.Format("ERROR:{0} {1}", xap.Name, ex.Message);
             }
             // Each handler unsubscribes itself, because BgWorker is shared. Otherwise the next
             // RunWorkerAsync would run this job again together with the new one.
@@ -266,19 +264,19 @@ namespace WPerAssistant
                 {
                     device.GetApplication(xap.Guid).Uninstall();
                     e.Result = string.Format("{0} is uninstalled successfully", xap.Name);
-                    xap.Status = (string)"UnInstalled";
+                    xap.Status = "UnInstalled";
                 }
                 else
                 {
                     e.Result = string.Format("{0} isn,t installed", xap.Name);
-                    xap.Status = (string)"N/A";
+                    xap.Status = "N/A";
                 }
             }
             catch (Exception ex)
             {
                 // Device errors during uninstall are reported as failures, as in IntsallApp.
                 e.Result = string.Format("ERROR:{0} {1}", xap.Name, ex.Message);
-                xap.Status = (string)"Failed";
+                xap.Status = "Failed";
             }
 
             BgWorker.DoWork-= new DoWorkEventHandler(this.UnIntsallAppFromXAPClass);
@@ -358,11 +356,11 @@ namespace WPerAssistant
                     if ((string.IsNullOrEmpty(wp.Name)) == false)
                     {
                         // Apps without a name are reported by their Guid.
-                        StatusMessage((object)this, (string.Format("Start backing up {0}", (wp.Name)).ToString()));//show mouse waitting
+                        StatusMessage(this, string.Format("Start backing up {0}", wp.Name));//show mouse waitting
                     }
                     else
                     {
-                        StatusMessage((object)this, (string.Format("Start backing up {0}", (wp.Guid)).ToString()));//show mouse waitting
+                        StatusMessage(this, string.Format("Start backing up {0}", wp.Guid));//show mouse waitting
                     }
                     // The old backup for this app is cleared first, so files deleted on the phone
                     // do not survive in the new copy.
@@ -370,9 +368,9 @@ namespace WPerAssistant
 
                     this.RunDeleteBackupDate(savepaths);   //delete the old file
 
-                    app = (RemoteApplication)wp.WPapp;
+                    app = wp.WPapp;
                     this.BackupFiles(app, savepath, filepath);// add file to save path to your save path (time)
-                    StatusMessage((object)this, "");
+                    StatusMessage(this, "");
 
                 }
                 BgWorker.DoWork -= backup;
@@ -395,14 +393,14 @@ namespace WPerAssistant
 
                     if ((string.IsNullOrEmpty(item.Name)) == false)
                     {
-                        StatusMessage((object)this, string.Format("Start restore {0}", (item.Name)));
+                        StatusMessage(this, string.Format("Start restore {0}", item.Name));
                     }
                     else
                     {
-                        StatusMessage((object)this, (string.Format("Start restore {0}",(item.Guid))));
+                        StatusMessage(this, string.Format("Start restore {0}", item.Guid));
                     }
-                    RestoreFile((RemoteApplication)item.WPapp, savepath, filepath);
-                    StatusMessage((object)this, "");
+                    RestoreFile(item.WPapp, savepath, filepath);
+                    StatusMessage(this, "");
 
                 }
                 BgWorker.DoWork -= restore;
@@ -436,15 +434,15 @@ namespace WPerAssistant
                     // Every backup file lands under savepath\ProductID\<relative path>.
                     // RestoreFile reads that same layout back, so both methods must change
                     // together.
-                    Directory.CreateDirectory(string.Format("{0}\\{1}\\{2}", savepath, app.ProductID.ToString(), GetPath((string)file.Name)));
+                    Directory.CreateDirectory(string.Format("{0}\\{1}\\{2}", savepath, app.ProductID.ToString(), GetPath(file.Name)));
                     // Recurses with the relative path minus its leading backslash, so the next
                     // listing is asked for relative to the store root.
-                    BackupFiles(app, savepath, GetPath((string)file.Name).TrimStart(new char[] { '\\' }));
+                    BackupFiles(app, savepath, GetPath(file.Name).TrimStart(new char[] { '\\' }));
 
                 }
                 else
                 {
-                    app.GetIsolatedStore().ReceiveFile(GetPath((string)file.Name), string.Format("{0}\\{1}\\{2}", savepath, app.ProductID.ToString(), GetPath((string)file.Name)), true);
+                    app.GetIsolatedStore().ReceiveFile(GetPath(file.Name), string.Format("{0}\\{1}\\{2}", savepath, app.ProductID.ToString(), GetPath(file.Name)), true);
                 }
             }
 

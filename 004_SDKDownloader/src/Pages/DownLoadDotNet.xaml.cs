@@ -135,9 +135,8 @@ namespace SDKDownloader.Pages
             try
             {
                 ReportProgress("执行安装过程", "", 100);
-                string installPath = FildDownloadedFolder + "\\DotNet.exe";
-                InstallerSignature.Verify(installPath);
-                installProcess = Process.Start(installPath);
+                InstallerSignature.Verify(FildDownloadedPath);
+                installProcess = Process.Start(FildDownloadedPath);
                 this.timer = new Timer(new TimerCallback(timer_Tick), null, 0, 500);
             }
             catch (Exception ex)

@@ -102,7 +102,7 @@ namespace SDKDownloader.Pages {
                 int i = 1;
                 foreach (ZipEntry e in zip.Entries) {
                     e.Extract(FildDownloadedFolder, ExtractExistingFileAction.OverwriteSilently);
-                    ReportProgress("Extracting", (int)(((double)i / (double)total) * 100));
+                    ReportProgress("Extracting", (int)(((double)i / total) * 100));
                     i++;
                 }
 
@@ -133,9 +133,9 @@ namespace SDKDownloader.Pages {
 
             ReportProgress("Installing SDK", 100);
             
-            string WPSDK7 = FildDownloadedFolder + @"\WPSDK7.msi";
-            string WPSDK8 = FildDownloadedFolder + @"\WPSDK8.msi";
-            string WPSDKIMAGE = FildDownloadedFolder + @"\WPSDKIMAGE.msi";
+            string WPSDK7 = FildDownloadedFolder + @"\" + InstallerWPSDK7;
+            string WPSDK8 = FildDownloadedFolder + @"\" + InstallerWPSDK8;
+            string WPSDKIMAGE = FildDownloadedFolder + @"\" + InstallerWPSDKIMAGE;
 
             try {
 

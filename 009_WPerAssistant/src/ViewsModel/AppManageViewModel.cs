@@ -158,7 +158,7 @@ namespace WPerAssistant.ViewsModel
                                 // The whole file is read into memory and the reader is closed. The
                                 // image decodes from a MemoryStream, so the cached file is not
                                 // held open by the bitmap.
-                                data = (byte[])reader.ReadBytes((int)file.Length);
+                                data = reader.ReadBytes((int)file.Length);
 
                                 reader.Close();
 
