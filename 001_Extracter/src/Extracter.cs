@@ -72,7 +72,7 @@ namespace Extracter
                 {
                     extractor = new SevenZipExtractor(_wpDir + arr[0]);
                 }
-                extractor.Extracting += ExtraitingProcessChanged;
+                extractor.Extracting += ExtractingProgressChanged;
                 extractor.ExtractionFinished += ExtractionFinished;
                 extractor.FileExists += FileExists;
                 extractor.FileExtractionStarted += FileExtractionStarted;
@@ -185,7 +185,7 @@ namespace Extracter
             prbSub.Value += 1;
         }
 
-        private void ExtraitingProcessChanged(object sender, ProgressEventArgs e)
+        private void ExtractingProgressChanged(object sender, ProgressEventArgs e)
         {
             prbMain.Value += e.PercentDelta;
         }

@@ -54,7 +54,7 @@ namespace ROMFlasher
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            iamge.Source =
+            image.Source =
                    new BitmapImage(new Uri(AppDomain.CurrentDomain.BaseDirectory + "/ROMFlasher/Icons/Nokia.jpg"));//图标
         }
 
@@ -131,9 +131,9 @@ namespace ROMFlasher
         /// <summary>
         /// 刷机按钮
         /// </summary>
-        /// <param name="i"></param>
-        /// <param name="o"></param>
-        private void UpdateClicked(object i, RoutedEventArgs o)
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void UpdateClicked(object sender, RoutedEventArgs e)
         {
             if (ModernDialog.ShowMessage("需要将object 插上 USB线，且显示 紫色框框 时 才开始刷机，点击OK开始刷，点击cancel取消", "提示", MessageBoxButton.OKCancel) !=
                 true)//弹窗
@@ -183,10 +183,10 @@ namespace ROMFlasher
         /// <summary>
         /// 带进度条显示 以及等待
         /// </summary>
-        /// <param name="i">等待时间</param>
-        private void ShowProgress(int i)
+        /// <param name="waitTime">等待时间</param>
+        private void ShowProgress(int waitTime)
         {
-            flasher.WaitTime = i;
+            flasher.WaitTime = waitTime;
             time = DateTime.Now;
             border_show.Visibility = Visibility.Visible;
             txt_messageshow.Text = "等待数据线连接设备";
@@ -358,7 +358,7 @@ namespace ROMFlasher
             CoreServices.SendNotification(this, message);
         }
 
-        private void OpenLink(object i, MouseButtonEventArgs o)
+        private void OpenLink(object sender, MouseButtonEventArgs e)
         {
             Process.Start("http://rom.example/rom/?dir=Q50_C213/");
         }

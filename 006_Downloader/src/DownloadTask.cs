@@ -309,7 +309,7 @@ namespace Downloader
         /// <summary>  
         /// 是否为校验失败后的重新下载  
         /// </summary>  
-        private bool __bExitConsultation;
+        private bool __bVerifyRetry;
 
         /// <summary>  
         /// 上次刷新 速度  
@@ -318,7 +318,7 @@ namespace Downloader
         /// <summary>  
         /// 当前下载的URL条目  
         /// </summary>  
-        private string __md5ServerUrl;
+        private string __currentUrlEntry;
 
         /// <summary>  
         /// MD5校验码  
@@ -380,7 +380,7 @@ namespace Downloader
             this.__currentCount = 0;
             this.__proxy = proxy;
             this.__downloadPath = downloadPath;
-            this.__bExitConsultation = false;
+            this.__bVerifyRetry = false;
             // The folder is made first, so a download started now has somewhere to go.
             if (!System.IO.Directory.Exists(downloadPath))
             {
@@ -472,7 +472,7 @@ namespace Downloader
             // This keeps the whole raw entry, not just the URL, so DownloadCompleted can remove
             // exactly this entry. Remove drops the first equal string, which is the head even with
             // duplicates.
-            __md5ServerUrl = UrlList[0];
+            __currentUrlEntry = UrlList[0];
             __md5Code = code;
 
             //创建下载器  
@@ -500,7 +500,7 @@ namespace Downloader
 
                 // On a retry this file's name and hash were already appended, so skipping keeps
                 // FileNames and HashCodes at one entry per file, in step.
-                if (!this.__bExitConsultation)
+                if (!this.__bVerifyRetry)
                 {
                     FileNames = FileNames + "file:ftp#890<" + FileName + "#890#02#df#6d#28#cf#87#89#42#01#d0#f4#99#49#7b#72>" + strName;
 
@@ -511,8 +511,8 @@ namespace Downloader
             {
                 // CheckUrl or the name derivation failed. FileName now holds the message text, and
                 // the file is skipped.
-                FileName = string.Format( StringUtils.ReadLang("TXT_CANT_DOWNLOADED"), __md5ServerUrl);
-                Logger.Error(StringUtils.ReadLang("TXT_CANT_DOWNLOADED") + __md5ServerUrl);
+                FileName = string.Format( StringUtils.ReadLang("TXT_CANT_DOWNLOADED"), __currentUrlEntry);
+                Logger.Error(StringUtils.ReadLang("TXT_CANT_DOWNLOADED") + __currentUrlEntry);
                 return SkipFile();
             }
             Logger.Info("正在下载:" + FileName);
@@ -544,12 +544,12 @@ namespace Downloader
 
             // A verification retry does not count again, and the flag is cleared so the next file
             // does. With 3 files where the second fails once, the count reads 1/3, 2/3, 2/3, 3/3.
-            if (!this.__bExitConsultation)
+            if (!this.__bVerifyRetry)
             {
                 __currentCount++;
                 __verifyFailures = 0;
             }
-            this.__bExitConsultation = false;
+            this.__bVerifyRetry = false;
 
             //开始计数  
             FileCount = StringUtils.ReadLang("TXT_FILE_DOW") + __currentCount + "/" + __fileTotalCount;
@@ -564,13 +564,13 @@ namespace Downloader
         /// </summary>
         private bool SkipFile()
         {
-            if (!this.__bExitConsultation)
+            if (!this.__bVerifyRetry)
             {
                 __currentCount++;
             }
-            this.__bExitConsultation = false;
-            Status = string.Format(StringUtils.ReadLang("TXT_CANT_DOWNLOADED"), __md5ServerUrl);
-            UrlList.Remove(__md5ServerUrl);
+            this.__bVerifyRetry = false;
+            Status = string.Format(StringUtils.ReadLang("TXT_CANT_DOWNLOADED"), __currentUrlEntry);
+            UrlList.Remove(__currentUrlEntry);
             // No downloader counts as Waiting, so this task no longer holds the queue.
             __webDownloader = null;
             if (!StartDownloadNow() && DownloadTaskFinished != null)
@@ -703,14 +703,14 @@ namespace Downloader
                         Logger.Info("File " + FileName + " verified.");
                         // The entry is removed only after verification passes, so a failure leaves
                         // it in place for the retry.
-                        UrlList.Remove(__md5ServerUrl);
+                        UrlList.Remove(__currentUrlEntry);
                     }
                     else
                     {
                         Status = StringUtils.ReadLang("TXT_MD5VALIDATE_FAILED");
                         Logger.Warn( FileName + "Verification failed:");
                         //校验失败,重新下载当前文件  
-                        __bExitConsultation = true;
+                        __bVerifyRetry = true;
                         // After MaxVerifyRetries downloads that all fail the check, the file is
                         // given up and the queue goes on.
                         if (++__verifyFailures > MaxVerifyRetries)
@@ -727,7 +727,7 @@ namespace Downloader
                 }
                 else
                 {
-                    UrlList.Remove(__md5ServerUrl);
+                    UrlList.Remove(__currentUrlEntry);
                 }
 
                 //如果全部下载完  

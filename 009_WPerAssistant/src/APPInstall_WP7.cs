@@ -140,7 +140,7 @@ namespace WPerAssistant
             // A new worker is made for each click, so handlers from an earlier run are never
             // attached twice.
             this.handler.BgWorker = new BackgroundWorker();
-            this.handler.BgWorker.DoWork += new DoWorkEventHandler(this.handler.IntsallApp);
+            this.handler.BgWorker.DoWork += new DoWorkEventHandler(this.handler.InstallApp);
             this.handler.BgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.InstallWorker_Completed);
             // The string the handler leaves in e.Result becomes the status text and tooltip in the
             // completed handler.
@@ -172,7 +172,7 @@ namespace WPerAssistant
             this.txt_status.Text = string.Format(LanguageResource.UnIntallStart, this.SelectXAP.Name);
             this.SelectXAP.Status = LanguageResource.UnIntalling;
             this.handler.BgWorker = new BackgroundWorker();
-            this.handler.BgWorker.DoWork += new DoWorkEventHandler(this.handler.UnIntsallAppFromXAPClass);
+            this.handler.BgWorker.DoWork += new DoWorkEventHandler(this.handler.UninstallAppFromXAPClass);
             this.handler.BgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.UninstallWorker_Completed);
             this.handler.Run(this.SelectXAP);
         }

@@ -87,7 +87,7 @@ namespace WPerAssistant {
         /// isLoad flag are cleared, so the next load queries the phone again.
         /// </summary>
         private void LoadApps() {
-            if (!unityHandler.Isconntion()) {
+            if (!unityHandler.IsConnected()) {
                 viewModel.isLoad = false;
                 viewModel.WPAppsItems.Clear();
                 return;
@@ -119,7 +119,7 @@ namespace WPerAssistant {
         /// An empty txt_path means the storage root.
         /// </summary>
         private void LoadFiles() {
-            if (!unityHandler.Isconntion()) {
+            if (!unityHandler.IsConnected()) {
                 return;
             }
             this.IsEnabled = false;
@@ -298,7 +298,7 @@ namespace WPerAssistant {
             try {
                 Guid productId = ((sender as Button).Tag as RemoteApplication).ProductID;
                 unityHandler.BgWorker = new BackgroundWorker();
-                unityHandler.BgWorker.DoWork += new DoWorkEventHandler(unityHandler.UnIntsallAppFromGuid);
+                unityHandler.BgWorker.DoWork += new DoWorkEventHandler(unityHandler.UninstallAppFromGuid);
                 unityHandler.BgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Uninstall_RunWorkerCompleted);
                 this.IsEnabled = false;
                 pb_loadshow.Visibility = Visibility.Visible;
@@ -313,7 +313,7 @@ namespace WPerAssistant {
         /// while the uninstall runs. e.Result carries the message to show.
         /// </summary>
         private void Uninstall_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            viewModel.RemoApp(list_app.SelectedItem as WPApps);
+            viewModel.RemoveApp(list_app.SelectedItem as WPApps);
             this.IsEnabled = true;
             pb_loadshow.Visibility = Visibility.Collapsed;
             ModernDialog.ShowMessage(e.Result.ToString(), "", MessageBoxButton.OK);
@@ -348,7 +348,7 @@ namespace WPerAssistant {
         /// must be selected.
         /// </summary>
         private void OpenFolder_Click(object sender, RoutedEventArgs e) {
-            if (!unityHandler.Isconntion()) {
+            if (!unityHandler.IsConnected()) {
                 return;
             }
             if (!(dg_filelist.Items[dg_filelist.SelectedIndex] as WPAppFiles).IsDirectory) {
@@ -601,7 +601,7 @@ namespace WPerAssistant {
         /// configured backup root.
         /// </summary>
         private void mbtn_backup_Click(object sender, RoutedEventArgs e) {
-            if (!unityHandler.Isconntion()) {
+            if (!unityHandler.IsConnected()) {
                 return;
             }
             string backupPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(2518), ProtectedStrings.StringTable.Get(2548), ProtectedStrings.StringTable.Get(2592), string.Format(ProtectedStrings.StringTable.Get(2620), AppDomain.CurrentDomain.BaseDirectory));
@@ -645,7 +645,7 @@ namespace WPerAssistant {
         /// root.
         /// </summary>
         private void mbtn_restore_Click(object sender, RoutedEventArgs e) {
-            if (!unityHandler.Isconntion()) {
+            if (!unityHandler.IsConnected()) {
                 return;
             }
             string backupPath = ConfigurationManager.GetPluginConfiguration<string>(ProtectedStrings.StringTable.Get(2710), ProtectedStrings.StringTable.Get(2740), ProtectedStrings.StringTable.Get(2784), string.Format(ProtectedStrings.StringTable.Get(2812), AppDomain.CurrentDomain.BaseDirectory));
@@ -686,7 +686,7 @@ namespace WPerAssistant {
                 if (!confirmAll.Value) {
                     return;
                 }
-                unityHandler.RunDeleteBackupDate(backupPath);
+                unityHandler.RunDeleteBackupData(backupPath);
                 ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(3206), ProtectedStrings.StringTable.Get(3230), MessageBoxButton.OK);
             } else {
                 bool? confirm = ModernDialog.ShowMessage(ProtectedStrings.StringTable.Get(3054), ProtectedStrings.StringTable.Get(3102), MessageBoxButton.OKCancel);
@@ -694,7 +694,7 @@ namespace WPerAssistant {
                     return;
                 }
                 Guid appGuid = (list_app.SelectedItem as WPApps).Guid;
-                unityHandler.RunDeleteBackupDate(Path.Combine(backupPath, appGuid.ToString()));
+                unityHandler.RunDeleteBackupData(Path.Combine(backupPath, appGuid.ToString()));
                 Guid deletedGuid = (list_app.SelectedItem as WPApps).Guid;
                 ModernDialog.ShowMessage(string.Format(ProtectedStrings.StringTable.Get(3110), deletedGuid.ToString()), ProtectedStrings.StringTable.Get(3142), MessageBoxButton.OK);
             }

@@ -10,7 +10,7 @@ namespace WPerAssistant
 	{
 		bool isPending = true;
 		WPerAssistant.ViewsModel.DeviceViewModel _deviceData = new WPerAssistant.ViewsModel.DeviceViewModel();
-		UnityHandler _unityHanlder = new UnityHandler();
+		UnityHandler _unityHandler = new UnityHandler();
         private DeviceInfo device;
         System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
 

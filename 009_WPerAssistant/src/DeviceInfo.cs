@@ -108,7 +108,7 @@ namespace WPerAssistant
         }
         private void btn_Load_Click(object sender, RoutedEventArgs e)
         {
-            if (unityHandler.Isconntion())
+            if (unityHandler.IsConnected())
             {
                 btn_Load.IsEnabled = false;
                 Storyboard s = this.FindResource("LoadButtonPath") as Storyboard;
@@ -129,7 +129,7 @@ namespace WPerAssistant
         {
             // The first grid is shown again whether or not a disconnect was actually called.
             Grid_ConnShow.Visibility = System.Windows.Visibility.Collapsed;
-            if (unityHandler.Isconntion())
+            if (unityHandler.IsConnected())
             {
                 UnityHandler.device.Disconnect();
             }

@@ -65,11 +65,11 @@ namespace WPerAssistant
                 return new BitmapImage(new Uri("FileManager_26012003", UriKind.Relative));
             }
 
-            // The extension table is built once on the first call and cached in p.aw for every
-            // later call.
-            if (p.aw == null)
+            // The extension table is built once on the first call and cached in
+            // FileTypeTable.Extensions for every later call.
+            if (FileTypeTable.Extensions == null)
             {
-                Dictionary<string, int> dic = new Dictionary<string, int>(8) 
+                FileTypeTable.Extensions = new Dictionary<string, int>(8) 
             {
                {".jpg",0},
                 {".mp3",1},
@@ -81,13 +81,12 @@ namespace WPerAssistant
                 {".txt",7},
                
             };
-                p.aw = dic;
             }
 
             int select;
             // Lookup uses the dictionary's default ordinal comparer, so ".JPG" is not matched and
             // gets the default icon.
-            if (p.aw.TryGetValue(sel, out select))
+            if (FileTypeTable.Extensions.TryGetValue(sel, out select))
             {
                 switch (select)
                 {
@@ -152,7 +151,7 @@ namespace WPerAssistant
         /// Determining the connection state
         /// </summary>
         /// <returns></returns>
-        public bool Isconntion()
+        public bool IsConnected()
         {
             // With no device assigned this reports disconnected instead of throwing.
             if (device != null)
@@ -198,7 +197,7 @@ namespace WPerAssistant
 
         private static int isoRootFolderLength = IsoRootFolder.Length;
 
-        public string Mssage;
+        public string Message;
 
         public bool InstallEnd;
 
@@ -215,7 +214,7 @@ namespace WPerAssistant
 
 
         //Install  ---xapfile
-        public void IntsallApp(object senser, DoWorkEventArgs e)
+        public void InstallApp(object sender, DoWorkEventArgs e)
         {
             WPerAssistant.ViewsModel.XAPClass xap = e.Argument as WPerAssistant.ViewsModel.XAPClass;
             try
@@ -231,8 +230,8 @@ namespace WPerAssistant
                 }
                 else
                 {
-                    RemoteApplication remwwoteapp = device.InstallApplication(xap.Guid, xap.Guid, xap.Genre, "", xap.FileName);
-                    SetAppInfo(remwwoteapp,
+                    RemoteApplication remoteapp = device.InstallApplication(xap.Guid, xap.Guid, xap.Genre, "", xap.FileName);
+                    SetAppInfo(remoteapp,
                      xap.IconPath, xap.XMLPath);
                 }
                 xap.Status = "Installed";
@@ -251,11 +250,11 @@ namespace WPerAssistant
             }
             // Each handler unsubscribes itself, because BgWorker is shared. Otherwise the next
             // RunWorkerAsync would run this job again together with the new one.
-            BgWorker.DoWork-=new DoWorkEventHandler(this.IntsallApp);
+            BgWorker.DoWork-=new DoWorkEventHandler(this.InstallApp);
         }
 
         //uninstall   by xap
-        public void UnIntsallAppFromXAPClass(object senser, DoWorkEventArgs e)
+        public void UninstallAppFromXAPClass(object sender, DoWorkEventArgs e)
         {
             WPerAssistant.ViewsModel.XAPClass xap = e.Argument as WPerAssistant.ViewsModel.XAPClass;
             try
@@ -274,16 +273,16 @@ namespace WPerAssistant
             }
             catch (Exception ex)
             {
-                // Device errors during uninstall are reported as failures, as in IntsallApp.
+                // Device errors during uninstall are reported as failures, as in InstallApp.
                 e.Result = string.Format("ERROR:{0} {1}", xap.Name, ex.Message);
                 xap.Status = "Failed";
             }
 
-            BgWorker.DoWork-= new DoWorkEventHandler(this.UnIntsallAppFromXAPClass);
+            BgWorker.DoWork-= new DoWorkEventHandler(this.UninstallAppFromXAPClass);
         }
 
         //uninstall   by guid
-        public void UnIntsallAppFromGuid(object senser, DoWorkEventArgs e)
+        public void UninstallAppFromGuid(object sender, DoWorkEventArgs e)
         {
             Guid guid = new Guid(e.Argument.ToString());
 
@@ -306,25 +305,25 @@ namespace WPerAssistant
                 e.Result = string.Format("{0} is emptiness or error", "Application ID");
             }
 
-            BgWorker.DoWork -= new DoWorkEventHandler(this.UnIntsallAppFromGuid);
+            BgWorker.DoWork -= new DoWorkEventHandler(this.UninstallAppFromGuid);
         }
 
         // backup  do not remote
-        public void CopyToDisk(object senser, DoWorkEventArgs e)
+        public void CopyToDisk(object sender, DoWorkEventArgs e)
         {
 
         }
 
         // delete
 
-        public void CutToToDisk(object senser, DoWorkEventArgs e)
+        public void CutToToDisk(object sender, DoWorkEventArgs e)
         {
 
 
         }
 
         // add files but not remote on the phone,call other forms to done ----fileform or add
-        public void AddFiles(object senser, DoWorkEventArgs e)
+        public void AddFiles(object sender, DoWorkEventArgs e)
         {
 
         }
@@ -366,7 +365,7 @@ namespace WPerAssistant
                     // do not survive in the new copy.
                     string savepaths= Path.Combine(savepath, wp.Guid.ToString());
 
-                    this.RunDeleteBackupDate(savepaths);   //delete the old file
+                    this.RunDeleteBackupData(savepaths);   //delete the old file
 
                     app = wp.WPapp;
                     this.BackupFiles(app, savepath, filepath);// add file to save path to your save path (time)
@@ -480,7 +479,7 @@ namespace WPerAssistant
             }
         }
 
-        public void RunDeleteBackupDate(string path)
+        public void RunDeleteBackupData(string path)
         {
 
 
@@ -502,7 +501,7 @@ namespace WPerAssistant
                     }
                     else
                     {
-                        RunDeleteBackupDate(tp);
+                        RunDeleteBackupData(tp);
                     }
                     // The folder itself is removed after its contents. The root path passed in is
                     // kept and only emptied.

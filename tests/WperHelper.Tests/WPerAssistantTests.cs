@@ -212,21 +212,21 @@ namespace WperHelper.Tests
         {
             XAPClass xap = LoadXap("Demo.xap", Wp7Manifest);
             UnityHandler handler = new UnityHandler();
-            Assert.StartsWith("ERROR:Demo", (string)RunWorker(handler, handler.IntsallApp, () => handler.Run(xap)));
+            Assert.StartsWith("ERROR:Demo", (string)RunWorker(handler, handler.InstallApp, () => handler.Run(xap)));
             Assert.Equal("Failed", xap.Status);
 
             handler = ConnectPhone();
             string appFolder = Path.Combine(folder, "phone", xap.Guid.ToString());
 
-            Assert.Equal("Demo is installed successfully", RunWorker(handler, handler.IntsallApp, () => handler.Run(xap)));
+            Assert.Equal("Demo is installed successfully", RunWorker(handler, handler.InstallApp, () => handler.Run(xap)));
             Assert.Equal("Installed", xap.Status);
             Assert.True(File.Exists(Path.Combine(appFolder, "WMAppManifest.xml")));
 
-            Assert.Equal("Demo is uninstalled successfully", RunWorker(handler, handler.UnIntsallAppFromXAPClass, () => handler.Run(xap)));
+            Assert.Equal("Demo is uninstalled successfully", RunWorker(handler, handler.UninstallAppFromXAPClass, () => handler.Run(xap)));
             Assert.Equal("UnInstalled", xap.Status);
             Assert.False(Directory.Exists(appFolder));
 
-            Assert.Equal("Demo isn,t installed", RunWorker(handler, handler.UnIntsallAppFromXAPClass, () => handler.Run(xap)));
+            Assert.Equal("Demo isn,t installed", RunWorker(handler, handler.UninstallAppFromXAPClass, () => handler.Run(xap)));
             Assert.Equal("N/A", xap.Status);
         }
 
@@ -263,7 +263,7 @@ namespace WperHelper.Tests
             Assert.True(app.GetIsolatedStore().FileExists("save.dat"));
             Assert.Equal("level 3", File.ReadAllText(Path.Combine(folder, "phone", xap.Guid.ToString(), "save.dat")));
 
-            handler.RunDeleteBackupDate(appBackup);
+            handler.RunDeleteBackupData(appBackup);
             Assert.Empty(Directory.GetFileSystemEntries(appBackup));
         }
     }

@@ -24,14 +24,14 @@ namespace SDKDownloader.Pages
         public DownLoadDotNet()
         {
             InitializeComponent();
-            Loaded += new RoutedEventHandler(MainWindow_Loaded);
+            Loaded += new RoutedEventHandler(Page_Loaded);
         }
         public static string FildDownloadedFolder = Environment.GetEnvironmentVariable("AppData") + "\\DotNet";
         public static string FildDownloadedPath = FildDownloadedFolder + "\\DotNet.exe";
         public DownLoadDotNet(string pamars)
         {
             InitializeComponent();
-            Loaded += new RoutedEventHandler(MainWindow_Loaded);
+            Loaded += new RoutedEventHandler(Page_Loaded);
             switch (pamars)
             {
                 case "NetFx40":
@@ -44,10 +44,10 @@ namespace SDKDownloader.Pages
                     break;
             }
         }
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded comes again each time the page is shown; the download starts only once.
-            Loaded -= MainWindow_Loaded;
+            Loaded -= Page_Loaded;
             downloader = new WebClient();
             downloader.DownloadProgressChanged += new DownloadProgressChangedEventHandler(downloader_DownloadProgressChanged);
             downloader.DownloadFileCompleted += new AsyncCompletedEventHandler(downloader_DownloadFileCompleted);
@@ -103,7 +103,7 @@ namespace SDKDownloader.Pages
                 var DownLoadResult = ModernDialog.ShowMessage("驱动下载完成，是否现在执行安装？", "", MessageBoxButton.OKCancel);
                 if (DownLoadResult.Value)
                 {
-                    StarIntsall();
+                    StartInstall();
                 }
                 else
                 {
@@ -130,7 +130,7 @@ namespace SDKDownloader.Pages
 
                                                             }));
         }
-        void StarIntsall()
+        void StartInstall()
        {
             try
             {

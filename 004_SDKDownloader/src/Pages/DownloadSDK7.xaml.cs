@@ -39,7 +39,7 @@ namespace SDKDownloader.Pages
         {
             InitializeComponent();
 
-            this.Loaded += MainWindow_Loaded;
+            this.Loaded += Page_Loaded;
         }
 
         /// <summary>
@@ -47,10 +47,10 @@ namespace SDKDownloader.Pages
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             // Loaded comes again each time the page is shown; the download starts only once.
-            this.Loaded -= MainWindow_Loaded;
+            this.Loaded -= Page_Loaded;
             unzipper = new BackgroundWorker();
             unzipper.WorkerReportsProgress = true;
             unzipper.DoWork += unzipper_DoWork;

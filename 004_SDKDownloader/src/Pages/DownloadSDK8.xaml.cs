@@ -39,14 +39,14 @@ namespace SDKDownloader.Pages {
 
         public DownloadSDK8() {
             InitializeComponent();
-            this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
+            this.Loaded += new RoutedEventHandler(Page_Loaded);
         }
 
        
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e) {
+        private void Page_Loaded(object sender, RoutedEventArgs e) {
 
             // Loaded comes again each time the page is shown; the download starts only once.
-            this.Loaded -= MainWindow_Loaded;
+            this.Loaded -= Page_Loaded;
             downloader = new WebClient();
             unzipper = new BackgroundWorker();
             unzipper.WorkerReportsProgress = true;
@@ -116,8 +116,8 @@ namespace SDKDownloader.Pages {
             if (e.Error == null) {
                 // UPDATE
                 ReportProgress("SDK Ready for Install", 100);
-                bool? u = ModernDialog.ShowMessage("Do you want to install the SDK now ?", "Install", MessageBoxButton.OKCancel);
-                if (u.Value) {
+                bool? result = ModernDialog.ShowMessage("Do you want to install the SDK now ?", "Install", MessageBoxButton.OKCancel);
+                if (result.Value) {
                     // The installers run one after another and are waited for, so off the UI thread.
                     ThreadPool.QueueUserWorkItem(o => StartInstall());
                 } else {

@@ -85,7 +85,7 @@ namespace WPerAssistant.ViewsModel
             set { loadingApp = value; }
         }
 
-        public void RemoApp(WPApps app)
+        public void RemoveApp(WPApps app)
         {
             // Removes the app from the displayed list only.
             this.WPAppsItems.Remove(app);

@@ -5,8 +5,8 @@ namespace WPerAssistant
     /// <summary>
     /// The extension table UnityHandler.GetFileType builds on its first call.
     /// </summary>
-    internal static class p
+    internal static class FileTypeTable
     {
-        internal static Dictionary<string, int> aw;
+        internal static Dictionary<string, int> Extensions;
     }
 }
