@@ -242,7 +242,7 @@ namespace ROMFlasher
             }
             else if (_nofallback)
             {
-                CoreServices.SendNotification(this, string.Format(StringPool.Strings.Get(1186), new object[0]));
+                CoreServices.SendNotification(this, string.Format(StringPool.Strings.Get(1186)));
                 btn_Flash.IsEnabled = false;
                 img_show.Source = new BitmapImage(new Uri(StringPool.Strings.Get(1210), UriKind.RelativeOrAbsolute));
                 btn_Flash.Content = StringPool.Strings.Get(1248);
@@ -262,7 +262,7 @@ namespace ROMFlasher
             {
                 btn_Flash.IsEnabled = false;
                 img_show.Source = new BitmapImage(new Uri(StringPool.Strings.Get(1078), UriKind.RelativeOrAbsolute));
-                CoreServices.SendNotification(this, string.Format(StringPool.Strings.Get(1116), new object[0]));
+                CoreServices.SendNotification(this, string.Format(StringPool.Strings.Get(1116)));
 
                 // Measured from ShowProgress, so this is the wait plus the reboot. Only the
                 // Minutes and Seconds parts are logged, so 1 h 2 min 5 s shows as 2 and 5.

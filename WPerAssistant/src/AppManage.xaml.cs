@@ -564,7 +564,7 @@ namespace WPerAssistant {
             for (int i = 0; i < files.Length; i++) {
                 // A per-iteration copy, so each queued status lambda shows its own file name.
                 string file = files[i];
-                this.Dispatcher.BeginInvoke(new Action(() => txt_status.Text = string.Format(ProtectedStrings.StringTable.Get(13286), Path.GetFileName(file))), new object[0]);
+                this.Dispatcher.BeginInvoke(new Action(() => txt_status.Text = string.Format(ProtectedStrings.StringTable.Get(13286), Path.GetFileName(file))));
                 store.SendFile(file, string.Format(ProtectedStrings.StringTable.Get(2412), uploadDirectory, Path.GetFileName(file)), true);
             }
         }
@@ -732,7 +732,7 @@ namespace WPerAssistant {
         /// Invoke blocks the worker until the UI has applied it.
         /// </summary>
         private void UnityHandler_StatusMessage(object sender, string message) {
-            this.Dispatcher.Invoke(new Action(() => txt_status.Text = message), new object[0]);
+            this.Dispatcher.Invoke(new Action(() => txt_status.Text = message));
         }
 
         /// <summary>
